@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class EarDisplayElement : MonoBehaviour
+{
+    [Header("Ear Conditionals")]
+    public Animator _earAnimator = null;
+}

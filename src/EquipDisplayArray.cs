@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class EquipDisplayArray : MonoBehaviour
+{
+    public GameObject[] _displayArray; 
+}

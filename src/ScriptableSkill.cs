@@ -1,0 +1,95 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "ScriptableObjects/Skills/New Skill")]
+
+public class ScriptableSkill : ScriptableObject
+{
+    [Header("Ability Info")]
+    public string abilityName = "New Skill";
+    public Sprite abilityIcon = null;
+    public AbilityDescriptorTag descriptorTag = AbilityDescriptorTag.Selfcast;
+
+    [Header("Scroll Item Visuals")]
+    public Texture scrollTexture = null;
+
+    [Header("Ability Effects")]
+    public Texture channelEffectTexture = null;
+    public Texture channelAuraTexture = null;
+    public AudioClip channelSound = null;
+    public AudioClip castSound = null;
+    public float channelSoundPitch = 1f;
+    public float castSoundPitch = 1f;
+    public Color channelEffectColor = Color.white;
+    public Color castEffectColor = Color.white;
+    public bool channelEffectIsWorldSpace = false;
+
+    [Header("Ability Params")]
+    public ScriptablePlayerBaseClass _baseClassRequirement = null;
+    public ScriptablePlayerSubClass _subClassRequirement = null;
+    public bool requireTarget = false;
+    public float castTime = 0.85f;
+    public float coolDown = 1.25f;
+    public int manaCost = 15;
+    public int healthCost = 0;
+    public bool lockMovementWhileChanneling = false;
+    public float castLockMovementTime = 0;
+    public bool strafeDirection = false;
+
+    [Header("Ability Output")]
+    public ScriptableCondition _conditionOutput = null;
+    
+
+    /// <summary>
+    /// Init_AbilityInput is for player states. 
+    /// </summary>
+    public void Init_AbilityInput(StatusEntity obj)
+    {
+        if (!obj.isServer)
+            return;
+
+        if (obj._currentMana < manaCost)
+            return;
+
+        // Health must stay strictly above the cost, so a cast can never bring health to zero. For
+        // example, 10 health with a cost of 10 is rejected.
+        if (obj._currentHealth <= healthCost)
+            return;
+
+        if (obj.GetComponent<Player>())
+        {
+            if (!obj.GetComponent<PlayerTargeting>().Network_syncSelectedEntity && requireTarget)
+                return;
+
+            obj.GetComponent<PlayerCasting>().Cast_Ability(this);
+        }
+    }
+
+    public void Init_Ability(StatusEntity obj)
+    {
+        if (!obj.isServer)
+            return;
+
+        Player _player = obj.GetComponent<Player>();
+
+        if (obj._currentMana < manaCost)
+            return;
+
+        if (obj._currentHealth <= healthCost)
+            return;
+
+        if (obj.GetComponent<Player>())
+        {
+            if (!obj.GetComponent<PlayerTargeting>().Network_syncSelectedEntity && requireTarget)
+                return;
+        }
+
+        // Costs are deducted only after every check passes, so a skill with no condition output
+        // costs nothing.
+        if (!_conditionOutput)
+            return;
+
+        obj.Network_currentMana = obj._currentMana - manaCost;
+        obj.Network_currentHealth = obj._currentHealth - healthCost;
+        obj._syncConditions.Add(_conditionOutput._conditionName);
+    }
+}
