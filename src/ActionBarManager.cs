@@ -49,7 +49,7 @@ public class ActionBarManager : MonoBehaviour
     {
         // Hotkey labels and key presses are handled only for keyboard input, or for a gamepad that
         // has action bar mode on.
-        if (InputControlManager.current.axisType != InputControlManager.InputAxisType.keyboardAxis)
+        if (InputControlManager.current.axisType != AnalogAxisType.Axis_Mouse)
         {
             if (!InputControlManager.current.isGamePad_Actionbar)
             {

@@ -141,8 +141,8 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
 
         if (isServer) {
             _creepName = _scriptableCreep._creepName;
-            _statusEntity.Network_currentHealth = _maxHealth;
-            _statusEntity.Network_currentMana = _maxMana;
+            _statusEntity._currentHealth = _maxHealth;
+            _statusEntity._currentMana = _maxMana;
         }
 
         _attack = (int) ((float) (_scriptableCreep._attackMultiplier * _creepLevel) / 1.35f) + 1;
@@ -187,8 +187,8 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
         }
 
         ColorAdjustShader_Profile creepAdjustParams = _scriptableCreep._creepColor;
-        _rendModify.Apply_ColorAdjustShaderParams(hue: creepAdjustParams._hue,
-            saturation: creepAdjustParams._saturation, brightness: creepAdjustParams._brightness, contrast: creepAdjustParams._contrast);
+        _rendModify.Apply_ColorAdjustShaderParams(_h: creepAdjustParams._hue,
+            _s: creepAdjustParams._saturation, _b: creepAdjustParams._brightness, _c: creepAdjustParams._contrast);
         _rendModify._setVisualScale = _scriptableCreep._creepVisualScale;
         _hurtEffect.gameObject.transform.localScale = Vector3.one * _scriptableCreep._creepHurtCloudScale;
     }
@@ -279,7 +279,7 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
         // Creeps that fall out of the world die here, which lets the normal respawn path pick them
         // up.
         if (transform.position.y <= -125.0f) {
-            _statusEntity.Network_currentHealth = 0;
+            _statusEntity._currentHealth = 0;
         }
     }
 
@@ -298,8 +298,8 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
     /// </summary>
     public virtual void OnSpawn() {
         if (isServer) {
-            _statusEntity.Network_currentHealth = _maxHealth;
-            _statusEntity.Network_currentMana = _maxMana;
+            _statusEntity._currentHealth = _maxHealth;
+            _statusEntity._currentMana = _maxMana;
             // Idle here ends the Dead or Respawning state the spawner uses.
             _currentCreepCondition = CreepCondition.Idle;
         }
@@ -368,7 +368,7 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
             _statusEntity.Rpc_DisplayMissFloatText();
         }
 
-        _statusEntity.Network_currentHealth -= _damage._damageValue;
+        _statusEntity._currentHealth -= _damage._damageValue;
         if (_statusEntity._currentHealth <= 0) {
             Rpc_CrossFadeAnim("Death", 0.15f, 0);
             OnDeath();

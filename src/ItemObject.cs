@@ -136,7 +136,7 @@ public class ItemObject : NetworkBehaviour, IInteractable {
         }
 
         // While tagged, only the tag timer runs. At 3.25 per second, 6.5 lasts about 2 s.
-        if (Network_taggedID) {
+        if (_taggedID) {
         
             if (_currentTagResetTimer > 0f) {
                 _currentTagResetTimer -= 3.25f * Time.deltaTime;
@@ -146,7 +146,7 @@ public class ItemObject : NetworkBehaviour, IInteractable {
                 // When the tag runs out, the item is free to anyone and the destroy countdown
                 // starts.
                 _beginDestroy = true;
-                Network_taggedID = null;
+                _taggedID = null;
                 _currentTagResetTimer = 0f;
             }
 
@@ -166,7 +166,7 @@ public class ItemObject : NetworkBehaviour, IInteractable {
             // Flashing starts in the last 1/4.5 of the lifetime: 35.5 / 4.5 ≈ 7.9 left, about 2.4
             // s at a rate of 3.25.
             if (_currentDestroyObjectTimer <= _destroyObjectTimer / 4.5f && !_itemObjVisual._flashItemMesh) {
-                _itemObjVisual.Network_flashItemMesh = true;
+                _itemObjVisual._flashItemMesh = true;
             }
 
             if (_currentDestroyObjectTimer <= 0f) {
@@ -253,13 +253,13 @@ public class ItemObject : NetworkBehaviour, IInteractable {
 
         if (!NetworkServer.active) return;
 
-        Network_itemName = _itemStruct._itemName;
-        Network_itemMaxQuantity = _itemStruct._itemMaxQuantity;
-        Network_itemQuantity = _itemStruct._itemQuantity;
-        Network_attackStat = _itemStruct._attack;
-        Network_defenseStat = _itemStruct._defense;
-        Network_magicAttackStat = _itemStruct._magicAttack;
-        Network_rangedAttackStat = _itemStruct._rangedAttack;
+        _itemName = _itemStruct._itemName;
+        _itemMaxQuantity = _itemStruct._itemMaxQuantity;
+        _itemQuantity = _itemStruct._itemQuantity;
+        _attackStat = _itemStruct._attack;
+        _defenseStat = _itemStruct._defense;
+        _magicAttackStat = _itemStruct._magicAttack;
+        _rangedAttackStat = _itemStruct._rangedAttack;
     }
 
     //For Clients
@@ -273,7 +273,7 @@ public class ItemObject : NetworkBehaviour, IInteractable {
 
         if (isServer) {
             // The server clears the flash so the item does not blink while it flies to the player.
-            _itemObjVisual.Network_flashItemMesh = false;
+            _itemObjVisual._flashItemMesh = false;
             _itemObjVisual._itemVisualObject.gameObject.transform.SetParent(transform);
         }
         

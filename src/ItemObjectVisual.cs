@@ -188,9 +188,9 @@ public class ItemObjectVisual : NetworkBehaviour
         {
             // A drop tagged by another player drifts to grey, a drop tagged by the local player
             // drifts back to white.
-            if (_itemObject.Network_taggedID)
+            if (_itemObject._taggedID)
             {
-                if (_itemObject.Network_taggedID != Player._mainPlayer.netIdentity)
+                if (_itemObject._taggedID != Player._mainPlayer.netIdentity)
                 {
                     _itemVisualSpriteRend.color = Color.Lerp(_itemVisualSpriteRend.color, Color.grey, 0.25f * Time.deltaTime);
                 }

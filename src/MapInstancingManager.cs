@@ -67,7 +67,7 @@ public class MapInstancingManager : MonoBehaviour
     {
         Player _player = _conn.identity.GetComponent<Player>();
         // Set first so the player is marked loading during the transfer.
-        _player.Network_currentGameCondition = GameCondition.Loading_Game;
+        _player._currentGameCondition = GameCondition.Loading_Game;
 
         yield return new WaitForSeconds(1.35f); //a Bit of buffer.
 
@@ -141,7 +141,7 @@ public class MapInstancingManager : MonoBehaviour
 
         // Set only once the transfer is done, so the player stays in loading state for the whole
         // move.
-        _player.Network_currentGameCondition = GameCondition.In_Game;
-        _player.Network_currentPlayerCondition = PlayerCondition.Active;
+        _player._currentGameCondition = GameCondition.In_Game;
+        _player._currentPlayerCondition = PlayerCondition.Active;
     }
 }

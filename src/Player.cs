@@ -3,9 +3,6 @@ using UnityEngine.UI;
 using Mirror;
 
 //--------------------------------------------//
-public enum GameCondition { Loading_Game, In_Game }
-public enum PlayerCondition { Connecting, Alive, Dead,  Combat  }
-public enum VersusCondition { Pve, Pvp }
 
 //---------CORE BASE_PLAYER--------------------//
 public class Player : NetworkBehaviour, ITakeDamage

@@ -68,7 +68,7 @@ public class PlayerInteract : NetworkBehaviour
             {
                 if (_hitColliders[_h].gameObject.TryGetComponent<ItemObject>(out ItemObject _item))
                 {
-                    if(_item.Network_taggedID && _item.Network_taggedID != netIdentity) { break; }
+                    if(_item._taggedID && _item._taggedID != netIdentity) { break; }
 
                     if (_interactKey)
                     {
@@ -137,7 +137,7 @@ public class PlayerInteract : NetworkBehaviour
     [Command]
     void Cmd_InteractWithPortal(NetworkIdentity _playerID, Portal _portal) 
     {
-        _pCombat.Network_currentSheathCondition = WeaponSheathCondition.Sheathed;
+        _pCombat._currentSheathCondition = WeaponSheathCondition.Sheathed;
         _portal.OnInteract(_playerID);
     }
 

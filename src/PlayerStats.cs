@@ -92,13 +92,13 @@ public partial class PlayerStats : NetworkBehaviour
 		int skillPointsamountPerLevel = GameManager._current._statLogics._skillPointsEachLevel;
 		// Exp is clamped to zero when not positive, and point pools are kept between 0 and level
 		// times the per-level grant, every server frame.
-		if(!(_currentExp > 0))						Network_currentExp = 0;
+		if(!(_currentExp > 0))						_currentExp = 0;
 		// The cap is level times the per-level amount, so points granted beyond that are cut back
 		// the next frame.
-		if(_currentAttributePoints > _currentLevel * attributePointsPerLevel)			Network_currentAttributePoints = _currentLevel * attributePointsPerLevel;
-		if(_currentSkillPoints > _currentLevel * skillPointsamountPerLevel)	Network_currentSkillPoints = _currentLevel * skillPointsamountPerLevel;
-		if(_currentAttributePoints < 0)				Network_currentAttributePoints = 0;
-		if(_currentSkillPoints < 0)					Network_currentSkillPoints = 0;
+		if(_currentAttributePoints > _currentLevel * attributePointsPerLevel)			_currentAttributePoints = _currentLevel * attributePointsPerLevel;
+		if(_currentSkillPoints > _currentLevel * skillPointsamountPerLevel)	_currentSkillPoints = _currentLevel * skillPointsamountPerLevel;
+		if(_currentAttributePoints < 0)				_currentAttributePoints = 0;
+		if(_currentSkillPoints < 0)					_currentSkillPoints = 0;
 	}
 	[Command]
 	public void Cmd_ApplyAttributePoint(int _index)
@@ -128,7 +128,7 @@ public partial class PlayerStats : NetworkBehaviour
 		// there.
 		_syncAttributes[_index] = newStatAttributeStruct;
 		// Update Attribute Point
-		Network_currentAttributePoints = _currentAttributePoints - 1;
+		_currentAttributePoints = _currentAttributePoints - 1;
 	}
 	[ServerCallback]
 	void Init_AttributeListing()
@@ -172,14 +172,14 @@ public partial class PlayerStats : NetworkBehaviour
 
 
 		// Update Experience
-		Network_currentExp = _currentExp + newExpGain;
+		_currentExp = _currentExp + newExpGain;
 		// Logging Messages.
 		if(newExpGain > 0)		logMessage = string.Format("Gained experience. (+{0})", newExpGain);		
 		if(logMessage != string.Empty) this.GetComponent<ChatBehaviour>().Target_GameLogicMessaage(logMessage);	
 		// Check our experience level if it goes over level up.
 		if(!(_currentExp >= _statStruct._maxExp)) return;
 		// Call Level up and apply remained exp from previous level.
-		Network_currentExp = _currentExp - _statStruct._maxExp;
+		_currentExp = _currentExp - _statStruct._maxExp;
 		// OnLevelUp recalculates stats, so _statStruct._maxExp is read above before it changes to
 		// the next level's value.
 		OnLevelUp();
@@ -192,16 +192,16 @@ public partial class PlayerStats : NetworkBehaviour
 		if(_currentLevel == GameManager._current._statLogics._maxMainLevel) return;
 		Player curPlayer = this.GetComponent<Player>();
 		StatusEntity statusEntity = this.GetComponent<StatusEntity>();
-		Network_currentLevel = _currentLevel + 1;
+		_currentLevel = _currentLevel + 1;
 		int attributePointsUpdate = GameManager._current._statLogics._attributePointsEachLevel;
 		int skillPointsUpdate = GameManager._current._statLogics._skillPointsEachLevel;
-		Network_currentAttributePoints = _currentAttributePoints + attributePointsUpdate;
-		Network_currentSkillPoints = _currentSkillPoints + skillPointsUpdate;
+		_currentAttributePoints = _currentAttributePoints + attributePointsUpdate;
+		_currentSkillPoints = _currentSkillPoints + skillPointsUpdate;
 		// Apply Stat Values
 		Apply_StatCalculations();
 		// Apply Player Defaults
-		statusEntity.Network_currentHealth = _statStruct._maxHealth;
-		statusEntity.Network_currentMana = _statStruct._maxMana;
+		statusEntity._currentHealth = _statStruct._maxHealth;
+		statusEntity._currentMana = _statStruct._maxMana;
 		
 		// Chatss
 		ChatBehaviour chat = this.GetComponent<ChatBehaviour>();		
@@ -253,15 +253,15 @@ public partial class PlayerStats : NetworkBehaviour
 		};
 		// A level of zero or less is lifted to 1 before the level-1 branch, so such a character
 		// gets the base stats and zero points.
-		if(!(_currentLevel > 0)) Network_currentLevel = 1;
+		if(!(_currentLevel > 0)) _currentLevel = 1;
 		// Set default stats if player is level 1
 		if(_currentLevel == 1)
 		{
 			_statStruct = _newStatStruct;
 			// Level 1 always resets skill and attribute points to zero, so stored points never
 			// survive at this level.
-			Network_currentSkillPoints = 0;
-			Network_currentAttributePoints = 0;
+			_currentSkillPoints = 0;
+			_currentAttributePoints = 0;
 			Apply_EquipmentStats();			
 			Target_ApplyStatStruct(_statStruct);
 		}

@@ -274,7 +274,7 @@ public class PlayerTargeting : NetworkBehaviour
         if (!_foundEntity)
             return;
 
-        if (InputControlManager.current.axisType != AxisType.mouseKeyboard)
+        if (InputControlManager.current.axisType != AnalogAxisType.Axis_Mouse)
         {
             // Either analog trigger locks on; a nonzero value counts, so any slight press triggers
             // it.
@@ -363,7 +363,7 @@ public class PlayerTargeting : NetworkBehaviour
 
         # region 2.0 reticle logical cancellation
         // reticle logical cancellation
-        if (InputControlManager.current.axisType != AxisType.mouseKeyboard)
+        if (InputControlManager.current.axisType != AnalogAxisType.Axis_Mouse)
         {
             // trigger reticle buffer
             if (tabTargetBuffer)
@@ -406,7 +406,7 @@ public class PlayerTargeting : NetworkBehaviour
         # endregion
 
         // handle playermove
-        if (GetComponent<PlayerMove>()._movementLockType != MovementLockType.Free)
+        if (GetComponent<PlayerMove>()._movementLockType != MovementLockType.None)
             return;
 
         transform.LookAt(targetLock);

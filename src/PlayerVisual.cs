@@ -208,7 +208,7 @@ public class PlayerVisual : NetworkBehaviour
     #region CommandsBroadcastsRPCs
     // =============================================================== \\ CrossFadeAnim
     [Command]
-    public void Cmd_CrossFadeAnim (string _animName, float _animFadeTime, int _animLayer)
+    public void Cmd_CrossFadeAnim (string _animName, float _animFadeTime = 0.1f, int _animLayer = 0)
     {
         if (!_visualAnimator) { return; }
         // The server plays the crossfade itself, for example on a host or a headless server, and

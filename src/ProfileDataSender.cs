@@ -66,8 +66,8 @@ public class ProfileDataSender : MonoBehaviour
         PlayerInventory inventory = player.GetComponent<PlayerInventory>(); 
         PlayerStats stats = player.GetComponent<PlayerStats>(); 
         PlayerVisual visual = player.GetComponent<PlayerVisual>(); 
-        player.Network_currentGameCondition = GameCondition.Loading_Game;
-        player.Network_currentPlayerCondition = PlayerCondition.Connecting;
+        player._currentGameCondition = GameCondition.Loading_Game;
+        player._currentPlayerCondition = PlayerCondition.Connecting;
 
         for (int i = 0; i < HostConsole._current._peerListEntries.Count; i++) 
             if (HostConsole._current._peerListEntries[i]._dataID == _conn.connectionId) 
@@ -124,13 +124,13 @@ public class ProfileDataSender : MonoBehaviour
         if (string.IsNullOrWhiteSpace(nickName) || nickName.Contains('<') || nickName.Contains('>'))
             nickName = "null";    
 
-        _player.Network_nickname = nickName; 
-        _pStats.Network_currentLevel = sProfile._currentLevel;
-        _pStats.Network_currentExp = _message._statsProfile._currentExp;
-        _pStats.Network_currentBaseClassID = sProfile._baseClassID;
-        _pStats.Network_currentSubClassID = sProfile._subClassID; 
-        _pStats.Network_currentSkillPoints = sProfile._skillPoints;
-        _pStats.Network_currentAttributePoints = sProfile._attributePoints;
+        _player._nickname = nickName; 
+        _pStats._currentLevel = sProfile._currentLevel;
+        _pStats._currentExp = _message._statsProfile._currentExp;
+        _pStats._currentBaseClassID = sProfile._baseClassID;
+        _pStats._currentSubClassID = sProfile._subClassID; 
+        _pStats._currentSkillPoints = sProfile._skillPoints;
+        _pStats._currentAttributePoints = sProfile._attributePoints;
         for (int i = 0; i < _message._statsProfile._attributes.Length; i++) 
         {
             AttributeStruct _attributeData = new AttributeStruct() 
@@ -144,7 +144,7 @@ public class ProfileDataSender : MonoBehaviour
     }
     void Assign_PlayerInventory(PlayerInventory _pInventory, PlayerProfileDataMessage _message)
     {
-        _pInventory.Network_currentCurrency = _message._currency; 
+        _pInventory._currentCurrency = _message._currency; 
         for (int i = 0; i < _message._inventoryProfile.Length; i++)
         {
             ItemData[] _iData = _message._inventoryProfile; 
@@ -169,22 +169,22 @@ public class ProfileDataSender : MonoBehaviour
     void Assign_PlayerVisual(PlayerVisual _pVisual, PlayerProfileDataMessage _message)
     {
         PlayerAppearance_Profile _vProfile = _message._appearanceProfile; 
-        _pVisual.Network_raceTag = _vProfile._setRaceTag;
-        _pVisual.Network_eyeID = _vProfile._setEye;
-        _pVisual.Network_mouthID = _vProfile._setMouth;
-        _pVisual.Network_hairStyleID = _vProfile._setHairStyle;
-        _pVisual.Network_earID = _vProfile._setEar;
-        _pVisual.Network_displayBoobs = _vProfile._displayBoobs; 
-        _pVisual.Network_heightWeight = _vProfile._heightWeight; 
-        _pVisual.Network_torsoWeight = _vProfile._armWeight; 
-        _pVisual.Network_armWeight = _vProfile._armWeight; 
-        _pVisual.Network_bellyWeight = _vProfile._bellyWeight; 
-        _pVisual.Network_boobWeight = _vProfile._boobWeight; 
-        _pVisual.Network_bottomWeight = _vProfile._bottomWeight; 
-        _pVisual.Network_bodyColorHue = _vProfile._setSkinColorProfile._hue; 
-        _pVisual.Network_bodyColorBrightness = _vProfile._setSkinColorProfile._brightness; 
-        _pVisual.Network_bodyColorContrast = _vProfile._setSkinColorProfile._contrast; 
-        _pVisual.Network_bodyColorSaturation = _vProfile._setSkinColorProfile._saturation; 
+        _pVisual._raceTag = _vProfile._setRaceTag;
+        _pVisual._eyeID = _vProfile._setEye;
+        _pVisual._mouthID = _vProfile._setMouth;
+        _pVisual._hairStyleID = _vProfile._setHairStyle;
+        _pVisual._earID = _vProfile._setEar;
+        _pVisual._displayBoobs = _vProfile._displayBoobs; 
+        _pVisual._heightWeight = _vProfile._heightWeight; 
+        _pVisual._torsoWeight = _vProfile._armWeight; 
+        _pVisual._armWeight = _vProfile._armWeight; 
+        _pVisual._bellyWeight = _vProfile._bellyWeight; 
+        _pVisual._boobWeight = _vProfile._boobWeight; 
+        _pVisual._bottomWeight = _vProfile._bottomWeight; 
+        _pVisual._bodyColorHue = _vProfile._setSkinColorProfile._hue; 
+        _pVisual._bodyColorBrightness = _vProfile._setSkinColorProfile._brightness; 
+        _pVisual._bodyColorContrast = _vProfile._setSkinColorProfile._contrast; 
+        _pVisual._bodyColorSaturation = _vProfile._setSkinColorProfile._saturation; 
     }
     #endregion
 }

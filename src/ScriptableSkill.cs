@@ -57,7 +57,7 @@ public class ScriptableSkill : ScriptableObject
 
         if (obj.GetComponent<Player>())
         {
-            if (!obj.GetComponent<PlayerTargeting>().Network_syncSelectedEntity && requireTarget)
+            if (!obj.GetComponent<PlayerTargeting>()._syncSelectedEntity && requireTarget)
                 return;
 
             obj.GetComponent<PlayerCasting>().Cast_Ability(this);
@@ -79,7 +79,7 @@ public class ScriptableSkill : ScriptableObject
 
         if (obj.GetComponent<Player>())
         {
-            if (!obj.GetComponent<PlayerTargeting>().Network_syncSelectedEntity && requireTarget)
+            if (!obj.GetComponent<PlayerTargeting>()._syncSelectedEntity && requireTarget)
                 return;
         }
 
@@ -88,8 +88,8 @@ public class ScriptableSkill : ScriptableObject
         if (!_conditionOutput)
             return;
 
-        obj.Network_currentMana = obj._currentMana - manaCost;
-        obj.Network_currentHealth = obj._currentHealth - healthCost;
+        obj._currentMana = obj._currentMana - manaCost;
+        obj._currentHealth = obj._currentHealth - healthCost;
         obj._syncConditions.Add(_conditionOutput._conditionName);
     }
 }

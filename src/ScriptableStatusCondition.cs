@@ -23,14 +23,14 @@ public class ScriptableStatusCondition : ScriptableCondition {
 
     public override void Init_ConditionEffect(StatusEntity _targetEntity){
 
-        // Health and mana go through the Network_ setters, so only the server writes them.
+        // Health and mana are SyncVars, so only the server writes them.
         if (!_targetEntity.isServer || _targetEntity._currentHealth <= 0) {
             return;
         }
 
         if (!_usePercentageOfMaxHealth) {
             // Flat mode adds _applyHealth as it is; a negative value takes health away.
-            _targetEntity.Network_currentHealth = _targetEntity._currentHealth + _applyHealth;
+            _targetEntity._currentHealth = _targetEntity._currentHealth + _applyHealth;
         }
         else {
             // Stays 0 if the entity is neither player nor creep, so nothing changes then.
@@ -47,11 +47,11 @@ public class ScriptableStatusCondition : ScriptableCondition {
                 _percentageMethod = _targetEntity._isCreep._MaxHealth * _applyHealth / 100;
             }
 
-            _targetEntity.Network_currentHealth = _targetEntity._currentHealth + _percentageMethod;
+            _targetEntity._currentHealth = _targetEntity._currentHealth + _percentageMethod;
         }
 
         if (!_usePercentageOfMaxMana) {
-            _targetEntity.Network_currentMana = _targetEntity._currentMana + _applyMana;
+            _targetEntity._currentMana = _targetEntity._currentMana + _applyMana;
         }
         else {
             int _percentageMethod = 0;
@@ -64,7 +64,7 @@ public class ScriptableStatusCondition : ScriptableCondition {
                 _percentageMethod = _targetEntity._isCreep._MaxMana * _applyMana / 100;
             }
 
-            _targetEntity.Network_currentMana = _targetEntity._currentMana + _percentageMethod;
+            _targetEntity._currentMana = _targetEntity._currentMana + _percentageMethod;
         }
     }
 
@@ -75,7 +75,7 @@ public class ScriptableStatusCondition : ScriptableCondition {
         }
 
         // End values are always flat amounts; the percentage flags do not apply here.
-        _targetEntity.Network_currentHealth = _targetEntity._currentHealth + _endApplyHealth;
-        _targetEntity.Network_currentMana = _targetEntity._currentMana + _endApplyMana;
+        _targetEntity._currentHealth = _targetEntity._currentHealth + _endApplyHealth;
+        _targetEntity._currentMana = _targetEntity._currentMana + _endApplyMana;
     }
 }
