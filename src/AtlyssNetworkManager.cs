@@ -23,6 +23,7 @@ public class AtlyssNetworkManager : NetworkManager
 
     public string _serverName = "ATLYSS Server";
     public string _serverPassword = string.Empty;
+    public System.Collections.Generic.List<string> _bannedAddresses = new System.Collections.Generic.List<string>();
     
     public bool _inSoloMode = false;
     public bool _inServerMode = false;
@@ -139,6 +140,7 @@ public class AtlyssNetworkManager : NetworkManager
     public override void OnServerConnect(NetworkConnectionToClient _conn)
     {
         base.OnServerConnect(_conn);
+        if (_bannedAddresses.Contains(_conn.address)) { _conn.Disconnect(); return; }
         HostConsole._current.New_LogMessage(string.Format("Client connection occured on the server. [connectionID: {0}]", _conn.connectionId));
         HostConsole._current.Create_PeerListEntry(_conn.connectionId);
     }

@@ -115,7 +115,9 @@ public class ConsoleCommandManager : MonoBehaviour
                 _hostConsole.New_LogMessage(_invalidOutput); 
             else
             {
-
+                if (NetworkServer.connections.TryGetValue(_target, out NetworkConnectionToClient _conn))
+                    AtlyssNetworkManager._current._bannedAddresses.Add(_conn.address);
+                Init_ConsoleCommand("kick", _output);
             }
         }
         else if (_name == "clients")

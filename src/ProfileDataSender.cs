@@ -176,7 +176,7 @@ public class ProfileDataSender : MonoBehaviour
         _pVisual._earID = _vProfile._setEar;
         _pVisual._displayBoobs = _vProfile._displayBoobs; 
         _pVisual._heightWeight = _vProfile._heightWeight; 
-        _pVisual._torsoWeight = _vProfile._armWeight; 
+        _pVisual._torsoWeight = _vProfile._torsoWeight; 
         _pVisual._armWeight = _vProfile._armWeight; 
         _pVisual._bellyWeight = _vProfile._bellyWeight; 
         _pVisual._boobWeight = _vProfile._boobWeight; 

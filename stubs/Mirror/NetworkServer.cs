@@ -60,9 +60,9 @@ namespace Mirror
                     if (id.netId == 0) { id._spawnedFromScene = true; id.gameObject.SetActive(true); Spawn(id.gameObject); }
         }
 
-        internal static NetworkConnectionToClient Connect(string address)
+        internal static NetworkConnectionToClient Connect(bool host)
         {
-            var conn = new NetworkConnectionToClient(_nextConnectionId++);
+            var conn = new NetworkConnectionToClient(host ? 0 : ++_nextConnectionId);
             connections[conn.connectionId] = conn;
             return conn;
         }
@@ -164,13 +164,13 @@ namespace Mirror
             isConnecting = true;
             if (NetworkServer.active && (host || !NetworkServer.dontListen))
             {
-                var server = NetworkServer.Connect(address);
+                var server = NetworkServer.Connect(host);
                 connection = new LocalConnectionToServer { _server = server, connectionId = server.connectionId };
                 isConnecting = false;
                 isConnected = true;
                 foreach (var id in NetworkServer.spawned.Values.ToList()) OnSpawned(id);
                 NetworkManager.singleton?.OnServerConnect(server);
-                NetworkManager.singleton?.OnClientConnect();
+                if (isConnected) NetworkManager.singleton?.OnClientConnect();
             }
             else _failFrame = Time.frameCount;
         }

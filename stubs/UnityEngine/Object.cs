@@ -64,7 +64,7 @@ namespace UnityEngine
             {
                 clone = CloneHierarchy(srcGo, map);
                 foreach (var pair in map.ToList())
-                    if (pair.Key is Component sc) CopyFields(sc, (Component)pair.Value, map);
+                    if (pair.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)pair.Value, map);
                 clone.name = srcGo.name + "(Clone)";
                 if (parent != null) clone.transform.SetParent(parent, pos == null);
                 else clone.MoveToScene(SceneManager.ActiveData);
@@ -99,11 +99,12 @@ namespace UnityEngine
             return go;
         }
 
+        // A script's public and [SerializeField] fields; an engine component's whole state.
         internal static IEnumerable<FieldInfo> SerializedFields(Type t)
         {
-            for (; t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+            for (; t != null && t != typeof(Component) && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.Name.Contains("k__BackingField"))
+                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)) || t.Assembly == typeof(Object).Assembly) && !f.Name.Contains("k__BackingField"))
                         yield return f;
         }
 
@@ -304,7 +305,13 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type t) => (ScriptableObject)Activator.CreateInstance(t, true);
+        public static ScriptableObject CreateInstance(Type t)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(t, true);
+            Engine.Call(so, "Awake");
+            Engine.Call(so, "OnEnable");
+            return so;
+        }
         internal void ResetId() { }
     }
 }

@@ -76,8 +76,9 @@ namespace UnityEngine
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
             bool wasActive = gameObject.activeInHierarchy;
+            var scene = root.gameObject._scene;
             SetParentLocal(p);
-            if (p == null && gameObject._scene == null) gameObject._scene = SceneManagement.SceneManager.ActiveData;
+            if (p == null) gameObject._scene = scene ?? SceneManagement.SceneManager.ActiveData;
             if (worldPositionStays)
             {
                 position = pos;

@@ -185,7 +185,6 @@ namespace UnityEngine.Animations
                     _offset = src.InverseTransformPoint(transform.position);
                     _rotOffset = Quaternion.Inverse(src.rotation) * transform.rotation;
                 }
-                else if (!value && _active) { transform.position = translationAtRest == Vector3.zero ? transform.position : translationAtRest; }
                 _active = value;
             }
         }

@@ -1,0 +1,86 @@
+// The map scenes the engine's editor would hold, built in code into the scene being loaded: each has
+// a MapInstance with a spawn point and a ground plane. The hub adds a portal to the field, a ladder,
+// a moving platform, interact triggers (by key and by zone) and a lexicon trigger; the field a creep
+// spawner, a portal back to the hub and a path follower.
+using System;
+using Mirror;
+using UnityEngine;
+using UnityEngine.Events;
+using static Build;
+
+public static class Maps
+{
+    public static void Hub()
+    {
+        var environment = Map("Hub", ZoneType.Town);
+        Portal(new Vector3(0, 1, 10), Scenes.Field);
+        Box("_ladder", environment, "Ladder", new Vector3(-10, 5, 0), new Vector3(1, 10, 1), true);
+        var platform = Box("_movingPlatform", environment, "Ground", new Vector3(0, 0, -15), new Vector3(6, 1, 6), false, typeof(RotateObject));
+        platform.tag = "MovingPlatform";
+        Set(platform.GetComponent<RotateObject>(), "_rotY", 1f);
+        Interact(new Vector3(10, 1, 0), true);
+        Interact(new Vector3(10, 1, 10), false);
+        Box("_lexiconTrigger", null, "Trigger", new Vector3(-10, 1, 10), Vector3.one * 2, true, typeof(LexiconTrigger));
+    }
+
+    public static void Field()
+    {
+        Map("Field", ZoneType.Field);
+        Portal(new Vector3(0, 1, 10), Scenes.Hub);
+        var spawner = Obj("_creepSpawner", null, typeof(NetworkIdentity), typeof(CreepSpawner)).GetComponent<CreepSpawner>();
+        spawner.transform.position = new Vector3(0, 0, 25);
+        Set(spawner, "_scriptCreepsToSpawn", GameManager._current._cachedScriptableCreeps);
+        Set(spawner, "_maxCreepCapacity", 2);
+        Set(spawner, "_spawnRadius", 5f);
+        Set(spawner, "_timeBetweenSpawns_floor", 1);
+        Set(spawner, "_timeBetweenSpawns_ceiling", 2);
+        var path = Obj("_pathfinder", null, typeof(NetworkIdentity), typeof(Rigidbody), typeof(PathfindController)).GetComponent<PathfindController>();
+        path.transform.position = path._setPos = new Vector3(-20, 0, 0);
+        path._rb = path.GetComponent<Rigidbody>();
+        path._foundCorners = new Vector3[0];
+        path._baseMovSpeed = 20;
+        Fill(path.gameObject);
+    }
+
+    /// <summary>The map instance with its spawn point and ground; returns the environment group.</summary>
+    static Transform Map(string name, ZoneType zone)
+    {
+        var map = Obj("_mapInstance", null, typeof(NetworkIdentity), typeof(MapInstance)).GetComponent<MapInstance>();
+        map._mapName = name;
+        map._zoneType = zone;
+        map._environmentGroup = Obj("_environment", map.transform);
+        map._terrainCollider = Child<TerrainCollider>(map._environmentGroup.transform, "_terrain");
+        map._terrainCollider.gameObject.layer = LayerMask.NameToLayer("Ground");
+        map._instanceSpawnPoints = new[] { Obj("_spawnPoint", map.transform).transform };
+        map._instanceSpawnPoints[0].position = Vector3.up;
+        Fill(map.gameObject);
+        return map._environmentGroup.transform;
+    }
+
+    static GameObject Box(string name, Transform parent, string layer, Vector3 position, Vector3 size, bool trigger, params Type[] components)
+    {
+        var go = Obj(name, parent, components);
+        go.layer = LayerMask.NameToLayer(layer);
+        go.transform.position = position;
+        var box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        box.isTrigger = trigger;
+        return go;
+    }
+
+    static void Portal(Vector3 position, string scene)
+    {
+        var portal = Box("_portal", null, "Interactable", position, Vector3.one * 2, true, typeof(NetworkIdentity), typeof(Portal)).GetComponent<Portal>();
+        portal._scenePortal = new ScenePortal { _subScene = scene };
+        Fill(portal.gameObject);
+    }
+
+    static void Interact(Vector3 position, bool byKey)
+    {
+        var trigger = Box(byKey ? "_interactTrigger" : "_zoneTrigger", null, byKey ? "Interactable" : "Trigger", position, Vector3.one * 2, true,
+            typeof(NetworkIdentity), typeof(InteractTrigger)).GetComponent<InteractTrigger>();
+        trigger._requireInteractionKey = byKey;
+        Set(trigger, "_OnTriggerEvent", new UnityEvent());
+        Set(trigger, "_OffTriggerEvent", new UnityEvent());
+    }
+}

@@ -1,0 +1,51 @@
+// Shared start for the tests: a fresh engine, a fresh data folder, the scenes as the program registers
+// them, the bootstrap scene loaded and stepped into the main menu.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest : IDisposable
+{
+    protected const float Frame = 1f / 60;
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        Application.dataPath = Directory.CreateTempSubdirectory("game-test").FullName;
+        Scenes.Register();
+        SceneManager.LoadScene(0);
+        Step(1.0f);
+    }
+
+    public void Dispose() => Engine.Reset();
+
+    /// <summary>Runs frames of 1/60 s for the given seconds.</summary>
+    protected static void Step(float seconds)
+    {
+        for (int i = 0, n = (int)Math.Round(seconds / Frame); i < n; i++) Engine.Step(Frame);
+    }
+
+    protected static void Press(KeyCode key)
+    {
+        Input.Press(key);
+        Engine.Step(Frame);
+        Input.Release(key);
+        Engine.Step(Frame);
+    }
+
+    protected static string ConsoleText => ((UnityEngine.UI.Text)Build.Get(HostConsole._current, "_consoleTextField")).text;
+
+    /// <summary>Types a line into the server console, as AtlyssNetworkManager does on Enter.</summary>
+    protected static void Console(string line)
+    {
+        HostConsole._current.Init_ServerMessage(line);
+        Engine.Step(Frame);
+    }
+
+    protected static string[] Errors => Debug.Logs.Where(l => l.StartsWith("Exception")).ToArray();
+}
