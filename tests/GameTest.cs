@@ -47,5 +47,6 @@ public abstract class GameTest : IDisposable
         Engine.Step(Frame);
     }
 
-    protected static string[] Errors => Debug.Logs.Where(l => l.StartsWith("Exception")).ToArray();
+    /// <summary>Exceptions the frame loop caught, less the console read that has no terminal here.</summary>
+    protected static string[] Errors => Debug.Logs.Where(l => l.StartsWith("Exception") && !l.Contains("console input has been redirected")).Distinct().ToArray();
 }

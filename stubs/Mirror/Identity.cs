@@ -64,7 +64,8 @@ namespace Mirror
     {
         internal NetworkConnectionToClient(int id) { connectionId = id; }
         public override void Send<T>(T message, int channelId = 0) => NetworkClient.Deliver(message);
-        public override void Disconnect() => NetworkServer.Disconnect(this);
+        /// <summary>As a transport does, the disconnect is seen on the next frame.</summary>
+        public override void Disconnect() => NetworkServer.QueueDisconnect(this);
     }
 
     /// <summary>The client's side of its connection to the server in this process.</summary>

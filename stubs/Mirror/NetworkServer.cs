@@ -24,6 +24,7 @@ namespace Mirror
         static NetworkServer()
         {
             SceneManager.sceneLoaded += (scene, mode) => { if (active && mode == LoadSceneMode.Additive) SpawnObjects(scene); };
+            Engine.BeforeUpdate += ProcessDisconnects;
             Engine.Resetting += () => { Shutdown(); NetworkClient.Shutdown(); };
         }
 
@@ -48,6 +49,7 @@ namespace Mirror
             }
             spawned.Clear();
             connections.Clear();
+            _disconnecting.Clear();
             _handlers.Clear();
             active = false;
             dontListen = false;
@@ -128,6 +130,15 @@ namespace Mirror
         public static void Destroy(GameObject obj) => UnSpawn(obj);
 
         internal static void Forget(NetworkIdentity id) { if (id.netId != 0 && spawned.TryGetValue(id.netId, out var s) && s == id) spawned.Remove(id.netId); }
+
+        static readonly List<NetworkConnectionToClient> _disconnecting = new List<NetworkConnectionToClient>();
+        internal static void QueueDisconnect(NetworkConnectionToClient conn) => _disconnecting.Add(conn);
+        internal static void ProcessDisconnects()
+        {
+            var list = _disconnecting.ToList();
+            _disconnecting.Clear();
+            foreach (var c in list) Disconnect(c);
+        }
 
         internal static void Disconnect(NetworkConnectionToClient conn)
         {
@@ -221,7 +232,7 @@ namespace Mirror
                 }
             var server = (connection as LocalConnectionToServer)?._server;
             Shutdown();
-            if (server != null && NetworkServer.connections.ContainsKey(server.connectionId)) server.Disconnect();
+            if (server != null) NetworkServer.Disconnect(server);
         }
 
         public static bool Ready()

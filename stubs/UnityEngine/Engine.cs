@@ -59,7 +59,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Resetting?.Invoke();
-            foreach (var g in _objects) g._destroyed = true;
+            foreach (var g in _objects) { g._destroyed = true; foreach (var c in g._components) c._destroyed = true; }
             _objects.Clear();
             _destroyQueue.Clear();
             _deferred.Clear();
