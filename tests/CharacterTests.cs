@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Formatters.Binary;
 using Mirror;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,45 +7,9 @@ using Xunit;
 
 public class CharacterTests : GameTest
 {
-    static MainMenuManager Menu => MainMenuManager._current;
-    static CharacterCreationManager Creation => Menu.GetComponent<CharacterCreationManager>();
     static CharacterSelectManager Select => Menu.GetComponent<CharacterSelectManager>();
-    static string SlotFile(int i) => Path.Combine(Application.dataPath, "profileCollections", "characterProfile_" + i);
-    static Slider Slider(string field) => (Slider)Build.Get(Creation, field);
     static CharacterSelectListDataEntry[] Slots => Object.FindObjectsOfType<CharacterSelectListDataEntry>();
     static string SlotName(int i) => ((Text)Build.Get(Slots.First(s => s._dataID == i), "_characterNicknameText")).text;
-
-    /// <summary>Makes a character in the selected slot through the creation screen.</summary>
-    static void Create(string nick, float torso)
-    {
-        Menu.Set_MenuCondition(1);
-        Menu.Set_MenuCondition(2);
-        Step(0.1f);
-        Creation.SelectRace(0);
-        Slider("_bodySlider_torsoWidth").value = torso;
-        Slider("_bodySlider_armWidth").value = 0.25f;
-        Creation.Apply_HairValue(1);
-        ((InputField)Build.Get(Creation, "_characterNameInputField")).text = nick;
-        Creation.CreateCharacter();
-        Step(0.1f);
-    }
-
-    static CharacterFile Read(int i)
-    {
-        using var s = File.OpenRead(SlotFile(i));
-        return (CharacterFile)new BinaryFormatter().Deserialize(s);
-    }
-
-    /// <summary>Hosts, picks slot 0 and enters the game; returns the spawned local player.</summary>
-    static Player Enter()
-    {
-        Menu.Init_MultiplayerHost();
-        Step(0.1f);
-        ProfileDataManager._current.Set_FileIndex(0);
-        Select.Send_CharacterFile();
-        Step(12f);
-        return Player._mainPlayer;
-    }
 
     [Fact]
     public void Create_WritesTheSlotFile_AndReturnsToSelect()

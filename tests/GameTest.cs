@@ -3,8 +3,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -45,6 +47,42 @@ public abstract class GameTest : IDisposable
     {
         HostConsole._current.Init_ServerMessage(line);
         Engine.Step(Frame);
+    }
+
+    protected static MainMenuManager Menu => MainMenuManager._current;
+    protected static CharacterCreationManager Creation => Menu.GetComponent<CharacterCreationManager>();
+    protected static string SlotFile(int i) => Path.Combine(Application.dataPath, "profileCollections", "characterProfile_" + i);
+
+    /// <summary>Makes a character in the selected slot through the creation screen.</summary>
+    protected static void Create(string nick, float torso)
+    {
+        Menu.Set_MenuCondition(1);
+        Menu.Set_MenuCondition(2);
+        Step(0.1f);
+        Creation.SelectRace(0);
+        ((Slider)Build.Get(Creation, "_bodySlider_torsoWidth")).value = torso;
+        ((Slider)Build.Get(Creation, "_bodySlider_armWidth")).value = 0.25f;
+        Creation.Apply_HairValue(1);
+        ((InputField)Build.Get(Creation, "_characterNameInputField")).text = nick;
+        Creation.CreateCharacter();
+        Step(0.1f);
+    }
+
+    protected static CharacterFile Read(int i)
+    {
+        using var s = File.OpenRead(SlotFile(i));
+        return (CharacterFile)new BinaryFormatter().Deserialize(s);
+    }
+
+    /// <summary>Hosts, picks slot 0 and enters the game; returns the spawned local player.</summary>
+    protected static Player Enter()
+    {
+        Menu.Init_MultiplayerHost();
+        Step(0.1f);
+        ProfileDataManager._current.Set_FileIndex(0);
+        Menu.GetComponent<CharacterSelectManager>().Send_CharacterFile();
+        Step(12f);
+        return Player._mainPlayer;
     }
 
     /// <summary>Exceptions the frame loop caught, less the console read that has no terminal here.</summary>

@@ -5,7 +5,6 @@ using Xunit;
 
 public class SessionTests : GameTest
 {
-    static MainMenuManager Menu => MainMenuManager._current;
     static string Info(string field) => ((Text)Build.Get(HostConsole._current, field)).text;
 
     [Fact]
