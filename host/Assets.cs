@@ -68,16 +68,19 @@ public sealed class Assets
             Equipment<ScriptableWeapon>("Wooden Sword", w => w.weaponType = WeaponTypes[1]),
             Equipment<ScriptableWeapon>("Wooden Bow", w => { w.weaponType = WeaponTypes[2]; w._rangedProjectile = ProjectilePrefab.GetComponent<ParticleSystem>(); }),
             Equipment<ScriptableShield>("Wooden Shield", s => s._levelRequirement = 2),
-            Equipment<ScriptableArmor>("Cloth Shirt", a => a.armorType = ArmorType.Chest),
+            Equipment<ScriptableArmor>("Cloth Shirt", a => { a.armorType = ArmorType.Chest; a._armorTexture = new Texture2D(); }),
             gel,
         };
+        var slimeModel = Prefab("_slimeModel", m => Rend<SkinnedMeshRenderer>(m.transform, "_body"), typeof(Animator));
         Creeps = new ScriptableCreep[] { Data<ScriptableBasicCreep>("basicCreep_Slime", c =>
         {
             c._creepName = "Slime";
+            c._creepVisualObject = slimeModel;
             c._attackMultiplier = c._defenseMultiplier = 1;
             c._healthMultiplier = 0;
             c._combatElement = Element;
             c._chanceToJumpAtTarget = 50;
+            c._stoppingDistance = 3;
             c._scriptableItemTable = Data<ScriptableItemTable>("itemTable_Slime", t => t._itemDrops = new[] { new ItemDrop { _item = gel, _dropQuantity = 3 } });
         }) };
         var race = Data<ScriptablePlayerRace>("playerRace_Human", r =>
@@ -153,7 +156,7 @@ public sealed class Assets
             combat._meleeHitBox = hitBox;
             combat._scriptableWeaponType = WeaponTypes[0];
             p.GetComponent<PlayerEquipment>()._equips = Enum.GetNames(typeof(ArmorType)).Concat(new[] { "Weapon", "Shield" }).Select(n => new EquipData { _equipTag = n }).ToArray();
-            p.GetComponent<PlayerCasting>()._skillLoadout = new[] { Skills[0], null, null, null };
+            p.GetComponent<PlayerCasting>()._skillLoadout = new[] { Skills[0], null, null, null, null, null };
             p.GetComponent<PlayerVisual>()._playerAppearanceProfile = new PlayerAppearance_Profile();
             p.GetComponent<PlayerStats>()._playerStatsProfile = new PlayerStats_Profile();
             Set(p.GetComponent<PlayerGroundConstraint>(), "_parentConstraint", p.GetComponent<ParentConstraint>());
@@ -182,6 +185,9 @@ public sealed class Assets
             c.GetComponent<RenderModify>()._dynamicObjRenders = new List<MeshRenderer>();
         }, typeof(NetworkIdentity), typeof(NetworkTransform), typeof(Rigidbody), typeof(CapsuleCollider), typeof(StatusEntity), typeof(ItemDropEntity),
             typeof(RenderModify), typeof(RaycastPathFinder), typeof(WanderBehavior), typeof(BasicCreep));
+        // Made by the scripts when the creep spawns and first wanders.
+        CreepPrefab.GetComponent<BasicCreep>()._creepModel = null;
+        Set(CreepPrefab.GetComponent<WanderBehavior>(), "_wanderPositionTarget", null);
 
         ItemPrefab = Prefab("_itemObject", i =>
         {
@@ -231,11 +237,11 @@ public sealed class Assets
         return root;
     }
 
-    /// <summary>A renderer on a new child, with blank materials.</summary>
+    /// <summary>A renderer on a new child, with blank materials of the colour-adjust shader.</summary>
     static T Rend<T>(Transform parent, string name, int materials = 1) where T : Renderer
     {
         var r = Child<T>(parent, name);
-        r.sharedMaterials = Enumerable.Range(0, materials).Select(i => new Material()).ToArray();
+        r.sharedMaterials = Enumerable.Range(0, materials).Select(i => new Material(Shader.Find("Unlit/ColorAdjust"))).ToArray();
         return r;
     }
 
@@ -266,6 +272,7 @@ public sealed class Assets
     {
         e._itemName = name;
         e._isEquipmentItem = true;
+        e._itemIcon = new Sprite();
         e._statArrayFloor = new EquipmentStatArray { _attack = 1, _defense = 1 };
         e._statArrayCeiling = new EquipmentStatArray { _attack = 3, _defense = 3 };
         init(e);

@@ -1,7 +1,7 @@
 // The map scenes the engine's editor would hold, built in code into the scene being loaded: each has
-// a MapInstance with a spawn point and a ground plane. The hub adds a portal to the field, a ladder,
-// a moving platform, interact triggers (by key and by zone) and a lexicon trigger; the field a creep
-// spawner, a portal back to the hub and a path follower.
+// a MapInstance with a spawn point, a skybox camera and a ground plane. The hub adds a portal to the
+// field, a ladder, a rotating platform, a lift, a lamp, interact triggers (by key and by zone) and a
+// lexicon trigger; the field a creep spawner, a portal back to the hub and a path follower.
 using System;
 using Mirror;
 using UnityEngine;
@@ -18,6 +18,15 @@ public static class Maps
         var platform = Box("_movingPlatform", environment, "Ground", new Vector3(0, 0, -15), new Vector3(6, 1, 6), false, typeof(RotateObject));
         platform.tag = "MovingPlatform";
         Set(platform.GetComponent<RotateObject>(), "_rotY", 1f);
+        var lift = Box("_lift", environment, "Ground", new Vector3(-15, 0, -15), new Vector3(4, 1, 4), false, typeof(LerpPosition));
+        lift.tag = "MovingPlatform";
+        var liftTop = Obj("_liftTop", lift.transform).transform;
+        liftTop.localPosition = Vector3.up * 6;
+        Set(lift.GetComponent<LerpPosition>(), "_positionIndex", new[] { Obj("_liftBottom", lift.transform).transform, liftTop });
+        var lamp = Obj("_lamp", environment, typeof(Light), typeof(LightSpriteDistance)).GetComponent<LightSpriteDistance>();
+        lamp.transform.position = new Vector3(5, 4, 5);
+        var flare = Child<SpriteRenderer>(lamp.transform, "_flare");
+        Set(Set(lamp, "_flareSpriteTransform", flare.transform), "_flareSpriteRenderer", flare);
         Interact(new Vector3(10, 1, 0), true);
         Interact(new Vector3(10, 1, 10), false);
         Box("_lexiconTrigger", null, "Trigger", new Vector3(-10, 1, 10), Vector3.one * 2, true, typeof(LexiconTrigger));
@@ -53,6 +62,7 @@ public static class Maps
         map._terrainCollider.gameObject.layer = LayerMask.NameToLayer("Ground");
         map._instanceSpawnPoints = new[] { Obj("_spawnPoint", map.transform).transform };
         map._instanceSpawnPoints[0].position = Vector3.up;
+        Set(map, "_skyboxCamera", Obj("_skyboxCamera", map.transform, typeof(Camera), typeof(SkyboxCamera)).GetComponent<Camera>());
         Fill(map.gameObject);
         return map._environmentGroup.transform;
     }

@@ -9,7 +9,9 @@ using static Build;
 
 public static class Menus
 {
-    static MenuElement Element(Transform parent, string name) => Child<MenuElement>(parent, name);
+    /// <summary>A menu element that slides between its shown and hidden place.</summary>
+    static MenuElement Element(Transform parent, string name) =>
+        Set(Set(Child<MenuElement>(parent, name), "rectValue", new[] { Vector2.zero, new Vector2(0, -1080) }), "lerpSpeed", 12f);
 
     public static void Build(Assets assets)
     {
@@ -32,8 +34,14 @@ public static class Menus
         Set(console, "_instanceListDataEntryPrefab", assets.InstanceRowPrefab);
         Set(console, "_consoleLogContent", Scroll(console.transform));
 
-        Obj("_loadSceneManager", ui, typeof(LoadSceneManager));
+        var load = Obj("_loadSceneManager", ui, typeof(LoadSceneManager)).GetComponent<LoadSceneManager>();
+        var cursor = Child<Rigidbody>(load.transform, "_loadCursor");
+        cursor.useGravity = false;
+        cursor.drag = 5;
+        Set(load, "_loadCursorRb", cursor);
         var camera = Obj("_cameraFunction", null, typeof(CameraFunction));
+        camera.GetComponent<CameraFunction>().step = 10;
+        camera.GetComponent<CameraFunction>().inputSensitivity = 2;
         Obj("_errorPromptTextManager", ui, typeof(ErrorPromptTextManager));
         Obj("_actionBarManager", ui, typeof(ActionBarManager));
 
@@ -61,9 +69,11 @@ public static class Menus
             _equipSlot_Icon = Child<Image>(equip.transform, n + "_icon"),
             _equipSlot_Button = Child<Button>(equip.transform, n + "_button"),
         }).ToArray());
-        Set(equip, "_equipFilterButtons", new Button[5]);
+        Set(equip, "_equipFilterButtons", new Button[7]);
+        equip._menuCellPromptButtons[0] = Child<Text>(Child<Button>(equip.transform, "_promptButton").transform, "_text").GetComponentInParent<Button>();
         var cells = new TabMenuCell[] { stats, skills, items, equip };
         foreach (var c in cells) c._menuCellPromptElement = Element(c.transform, "_promptElement");
+        for (int i = 0; i < cells.Length; i++) cells[i]._menuCell_tag = new[] { "STATS", "SKILLS", "ITEMS", "EQUIPMENT" }[i];
         Set(tab, "_menuCells", cells);
 
         foreach (var root in new[] { ui.gameObject, profiles.gameObject, camera })

@@ -37,6 +37,7 @@ public static class Scenes
         assets.ApplyTo(game.GetComponent<GameManager>(), game.GetComponent<StatLogics>());
 
         Obj("_eventSystem", null, typeof(EventSystem));
+        Obj("_visualManager", null, typeof(VisualManager));
         Menus.Build(assets);
         Fill(net);
         Fill(game);

@@ -124,8 +124,7 @@ public class PlayerCasting : NetworkBehaviour
     {
         if (!NetworkClient.active) return;
 
-        // _index can reach 5 while the loadout holds four entries, so slots 4 and 5 index past the
-        // array.
+        // _index reaches 5, so the loadout holds one entry per action-bar key (six).
         if (_skillLoadout[_index] == null)
         {
             ErrorPromptTextManager.current.Init_ErrorPrompt("No Skill");
@@ -144,8 +143,8 @@ public class PlayerCasting : NetworkBehaviour
 
         Cmd_InitAbility(_index);
 
-        //initial ability casting countdown rest, overrides on setskill on server.
-        cooldownTimer = 0f;
+        //initial ability casting countdown: the global cooldown.
+        cooldownTimer = globalCooldown;
         underGlobalCooldown = true;
     }
 
@@ -157,6 +156,7 @@ public class PlayerCasting : NetworkBehaviour
     public void Cmd_InitAbility(int abilityIndex)
     {
         Rpc_DisplayCastChannelEffect(abilityIndex, true);
+        _skillLoadout[abilityIndex].Init_Ability(_pStatus);
 
         // The coroutine is stopped by its string name, so it must keep that exact name.
         StopCoroutine("EndCast_UnHideWeapon");

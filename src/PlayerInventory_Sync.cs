@@ -5,7 +5,8 @@ public partial class PlayerInventory
     /// <summary>
     /// Keeps _heldItems and _scriptableItems in step with _syncInventory. Entries are changed in
     /// place, because equip slots and menu rows hold the ItemData itself; an entry that becomes
-    /// equipped or unequipped (or leaves equipped) is applied to PlayerEquipment.
+    /// equipped or unequipped (or leaves equipped) is applied to PlayerEquipment. The local player's
+    /// tab menu gets a list entry for each added item and loses it when the item is removed.
     /// </summary>
     void OnInventoryUpdated(SyncList<ItemStruct>.Operation _op, int _index, ItemStruct _oldItem, ItemStruct _newItem)
     {
@@ -20,6 +21,7 @@ public partial class PlayerInventory
                 if (_oldItem._isEquipped) { _pEquipment.Apply_UnEquipItem(_index); }
                 _heldItems.RemoveAt(_index);
                 _scriptableItems.RemoveAt(_index);
+                if (isLocalPlayer) { TabMenu._current.Destroy_ItemCells_SingleListData(_index); }
                 return;
             case SyncList<ItemStruct>.Operation.OP_CLEAR:
                 _heldItems.Clear();
@@ -37,6 +39,7 @@ public partial class PlayerInventory
         _itemData._magicAttack = _newItem._magicAttack;
         _itemData._rangedAttack = _newItem._rangedAttack;
         _scriptableItems[_index] = GameManager._current.LocateItem(_newItem._itemName);
+        if (isLocalPlayer && _op != SyncList<ItemStruct>.Operation.OP_SET) { TabMenu._current.Create_ItemListData(_index, _itemData); }
 
         if (_newItem._isEquipped == _oldItem._isEquipped) { return; }
         if (_newItem._isEquipped) { _pEquipment.Apply_EquipItem(_index); }

@@ -124,11 +124,11 @@ public partial class PlayerStats : NetworkBehaviour
 			_attributeID = _index,
 			_attributeValue = newAttributeValue
 		};
+		// Update Attribute Point
+		_currentAttributePoints = _currentAttributePoints - 1;
 		// Writing into the SyncList sends the change to clients and fires OnAttributesUpdated
 		// there.
 		_syncAttributes[_index] = newStatAttributeStruct;
-		// Update Attribute Point
-		_currentAttributePoints = _currentAttributePoints - 1;
 	}
 	[ServerCallback]
 	void Init_AttributeListing()
@@ -257,12 +257,12 @@ public partial class PlayerStats : NetworkBehaviour
 		// Set default stats if player is level 1
 		if(_currentLevel == 1)
 		{
+			Apply_EquipmentStats();
 			_statStruct = _newStatStruct;
 			// Level 1 always resets skill and attribute points to zero, so stored points never
 			// survive at this level.
 			_currentSkillPoints = 0;
 			_currentAttributePoints = 0;
-			Apply_EquipmentStats();			
 			Target_ApplyStatStruct(_statStruct);
 		}
 		else
@@ -395,6 +395,7 @@ public partial class PlayerStats : NetworkBehaviour
 	Apply_EquipmentStats()
 	{
 		PlayerEquipment playerEquipment = this.GetComponent<PlayerEquipment>();
+		foreach(EquipData _equip in playerEquipment._equips) if(_equip._heldItem != null) BridgeFormulas_FromEquipStruct(_equip._heldItem);
 	}
 	void 
 	BridgeFormulas_FromEquipStruct(ItemData _equipData)

@@ -21,6 +21,7 @@ namespace Mirror
         public NetworkConnection connectionToServer => isLocalPlayer ? NetworkClient.connection : null;
         internal bool _spawnedFromScene;
         internal NetworkBehaviour[] Behaviours => GetComponentsInChildren<NetworkBehaviour>(true);
+        void Awake() => NetworkSync.Born(this);
         void OnDestroy() => NetworkServer.Forget(this);
     }
 

@@ -88,16 +88,21 @@ namespace Mirror
     }
 
     /// <summary>Fires SyncVar hooks: each frame, every spawned behaviour's [SyncVar] fields are compared
-    /// with their last values, and the hook named in the attribute is called with (old, new).</summary>
+    /// with their last values, and the hook named in the attribute is called with (old, new). Values
+    /// set between Awake and Spawn count as changes too, as the library's host mode hooks them.</summary>
     internal static class NetworkSync
     {
         static readonly System.Collections.Generic.Dictionary<(NetworkBehaviour, System.Reflection.FieldInfo), object> _last =
+            new System.Collections.Generic.Dictionary<(NetworkBehaviour, System.Reflection.FieldInfo), object>();
+
+        static readonly System.Collections.Generic.Dictionary<(NetworkBehaviour, System.Reflection.FieldInfo), object> _born =
             new System.Collections.Generic.Dictionary<(NetworkBehaviour, System.Reflection.FieldInfo), object>();
 
         static NetworkSync()
         {
             Engine.AfterUpdate += Check;
             Engine.Resetting += _last.Clear;
+            Engine.Resetting += _born.Clear;
         }
 
         static System.Collections.Generic.IEnumerable<(System.Reflection.FieldInfo f, SyncVarAttribute a)> Fields(System.Type t)
@@ -107,10 +112,16 @@ namespace Mirror
                     if (f.GetCustomAttributes(typeof(SyncVarAttribute), false).FirstOrDefault() is SyncVarAttribute a) yield return (f, a);
         }
 
+        internal static void Born(NetworkIdentity id)
+        {
+            foreach (var b in id.Behaviours)
+                foreach (var (f, _) in Fields(b.GetType())) _born[(b, f)] = f.GetValue(b);
+        }
+
         internal static void Watch(NetworkIdentity id)
         {
             foreach (var b in id.Behaviours)
-                foreach (var (f, _) in Fields(b.GetType())) _last[(b, f)] = f.GetValue(b);
+                foreach (var (f, _) in Fields(b.GetType())) _last[(b, f)] = _born.Remove((b, f), out var v) ? v : f.GetValue(b);
         }
 
         static void Check()

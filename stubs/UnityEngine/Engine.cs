@@ -66,6 +66,7 @@ namespace UnityEngine
             _deferDepth = 0;
             _fixedAccumulator = 0;
             Time.Reset();
+            Random.InitState(0);
             Input.Reset();
             Debug.Logs.Clear();
             SceneManager.Reset();

@@ -30,7 +30,7 @@ namespace UnityEngine
         public Color color = Color.white;
         public Texture mainTexture;
         public int renderQueue = 2000;
-        public Material() { }
+        public Material() { shader = Shader.Find("Standard"); }
         public Material(Material source) { if (source != null) { name = source.name; shader = source.shader; color = source.color; mainTexture = source.mainTexture; Copy(source); } }
         public Material(Shader shader) { this.shader = shader; }
         void Copy(Material s)

@@ -27,7 +27,7 @@ namespace UnityEngine
 {
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour { public RenderMode renderMode; public int sortingOrder; public Camera worldCamera; }
-    public class CanvasGroup : Component { public float alpha = 1; public bool interactable = true, blocksRaycasts = true; }
+    public class CanvasGroup : Component { float _alpha = 1; public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); } public bool interactable = true, blocksRaycasts = true; }
 }
 
 namespace UnityEngine.UI
