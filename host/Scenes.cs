@@ -15,14 +15,14 @@ public static class Scenes
     public static void Register()
     {
         SceneManager.Register(0, "Assets/Scenes/bootstrap.unity", Bootstrap);
-        SceneManager.Register(1, "Assets/Scenes/main.unity", Main);
+        SceneManager.Register(1, "Assets/Scenes/main.unity", MainScene);
         SceneManager.Register(2, Hub, s => Maps.Hub());
         SceneManager.Register(3, Field, s => Maps.Field());
     }
 
     static void Bootstrap(Scene scene) => Set(Obj("AutoLoad", null, typeof(AutoLoad)).GetComponent<AutoLoad>(), "isBootStrapScene", true);
 
-    static void Main(Scene scene)
+    static void MainScene(Scene scene)
     {
         var assets = Assets.Load();
 
