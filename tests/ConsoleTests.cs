@@ -22,7 +22,7 @@ public class ConsoleTests : GameTest
         Console("/starthost");
         Assert.True(NetworkServer.active);
         Assert.False(NetworkClient.active);
-        Assert.Contains("Server (ATLYSS Server) Initialized. Port: 7777.", ConsoleText);
+        Assert.Contains($"Server ({AtlyssNetworkManager._current._serverName}) Initialized. Port: 7777.", ConsoleText);
         Console("/starthost");
         Assert.Contains("Server is already running.", ConsoleText);
     }

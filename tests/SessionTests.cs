@@ -38,7 +38,7 @@ public class SessionTests : GameTest
         Assert.True(HostConsole._current._isOpen);
         Press(KeyCode.BackQuote);
         Assert.False(HostConsole._current._isOpen);
-        Assert.Equal("ATLYSS Server", Info("_serverNameText"));
+        Assert.Equal(AtlyssNetworkManager._current._serverName, Info("_serverNameText"));
         Assert.Equal("No password", Info("_serverPasswordText"));
         Assert.Equal("Port: 7777 (TCP)", Info("_serverPortText"));
         Assert.Equal($"Connections: 1 / {NetworkServer.maxConnections}", Info("_serverConnectionsText"));
