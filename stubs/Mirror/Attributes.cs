@@ -5,9 +5,9 @@ using System;
 namespace Mirror
 {
     [AttributeUsage(AttributeTargets.Field)] public class SyncVarAttribute : Attribute { public string hook; }
-    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { public bool requiresAuthority = true; public int channel; }
-    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { public bool includeOwner = true; public int channel; }
-    [AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { public int channel; }
+    [AttributeUsage(AttributeTargets.Method)] public class CommandAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class ClientRpcAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Method)] public class TargetRpcAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ServerAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ServerCallbackAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Method)] public class ClientAttribute : Attribute { }
@@ -20,6 +20,5 @@ namespace Mirror
     {
         public string sceneName;
         public SceneOperation sceneOperation;
-        public bool customHandling;
     }
 }

@@ -9,7 +9,6 @@ namespace Mirror
     public class NetworkIdentity : MonoBehaviour
     {
         public uint netId { get; internal set; }
-        public ulong sceneId;
         public bool isServer { get; internal set; }
         public bool isClient { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
@@ -45,7 +44,6 @@ namespace Mirror
         public virtual void OnStartClient() { }
         public virtual void OnStopClient() { }
         public virtual void OnStartAuthority() { }
-        public virtual void OnStopAuthority() { }
         public virtual void OnStartLocalPlayer() { }
         public virtual void OnStopLocalPlayer() { }
     }

@@ -16,7 +16,6 @@ namespace Mirror
         public static int maxConnections = 100;
         public static readonly Dictionary<int, NetworkConnectionToClient> connections = new Dictionary<int, NetworkConnectionToClient>();
         public static readonly Dictionary<uint, NetworkIdentity> spawned = new Dictionary<uint, NetworkIdentity>();
-        public static NetworkConnectionToClient localConnection => connections.TryGetValue(0, out var c) ? c : null;
         static readonly Dictionary<Type, Action<NetworkConnectionToClient, object>> _handlers = new Dictionary<Type, Action<NetworkConnectionToClient, object>>();
         static uint _nextNetId;
         internal static int _nextConnectionId;

@@ -153,7 +153,7 @@ namespace UnityEngine
                 catch (Exception ex) { Debug.LogException(ex); c.Stack.Clear(); break; }
                 if (!moved) { c.Stack.Pop(); continue; }
                 object y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYield)) { c.Stack.Push(nested); continue; }
+                if (y is IEnumerator nested) { c.Stack.Push(nested); continue; }
                 c.Wait = y;
                 c.WaitFrame = Time.frameCount;
                 if (y is WaitForSeconds w) c.WaitUntilTime = Time.time + w.Seconds;
@@ -278,14 +278,11 @@ namespace UnityEngine
     }
 
     public class YieldInstruction { }
-    public class CustomYield : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float Seconds;
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -308,8 +305,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1 : 0;
-        public bool allowSceneActivation = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -318,7 +313,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale = 1;
         public static float fixedDeltaTime = 0.02f;
         public static float unscaledDeltaTime { get; private set; }
@@ -326,7 +320,6 @@ namespace UnityEngine
         static float _delta;
         internal static bool inFixedStep;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : _delta;
-        public static float fixedTime => time;
         internal static void Advance(float dt)
         {
             frameCount++;
@@ -354,8 +347,6 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogException(Exception ex) => Write("Exception: ", ex.GetType().Name + ": " + ex.Message);
-        public static void DrawRay(Vector3 start, Vector3 dir, Color c = default, float t = 0) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float t = 0) { }
     }
 
     public static class Application
@@ -364,8 +355,6 @@ namespace UnityEngine
         public static string persistentDataPath => dataPath;
         public static string version = "1.0";
         public static bool isPlaying => true;
-        public static int targetFrameRate = 60;
-        public static void Quit() { }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
@@ -378,7 +367,6 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width = 1920;
-        public static int height = 1080;
     }
 
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
@@ -393,7 +381,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
         /// <summary>Every object in memory, loaded assets included.</summary>
         public static Object[] FindObjectsOfTypeAll(Type t)
         {
@@ -420,5 +407,4 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method)] public class ContextMenu : Attribute { public ContextMenu(string n) { } }
     [AttributeUsage(AttributeTargets.Class)] public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)] public class RequireComponent : Attribute { public readonly Type[] Types; public RequireComponent(Type t) { Types = new[] { t }; } public RequireComponent(Type a, Type b) { Types = new[] { a, b }; } }
-    [AttributeUsage(AttributeTargets.Class)] public class DisallowMultipleComponent : Attribute { }
 }

@@ -20,24 +20,19 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
-        public static Vector2 mouseScrollDelta;
 
         /// <summary>Host side: a key or mouse button goes down (GetKeyDown is true until the frame ends).</summary>
         public static void Press(KeyCode k) { if (_held.Add(k)) _down.Add(k); }
         /// <summary>Host side: a key or mouse button comes up.</summary>
-        public static void Release(KeyCode k) { if (_held.Remove(k)) _up.Add(k); }
-        internal static void EndFrame() { _down.Clear(); _up.Clear(); mouseScrollDelta = Vector2.zero; }
+        public static void Release(KeyCode k) => _held.Remove(k);
+        internal static void EndFrame() => _down.Clear();
         internal static void Reset() { _held.Clear(); EndFrame(); mousePosition = Vector3.zero; }
 
         public static bool GetKey(KeyCode k) => _held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => _down.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => _up.Contains(k);
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
-        public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
-        public static bool anyKey => _held.Count > 0;
-        public static bool anyKeyDown => _down.Count > 0;
     }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public Object() { if (!(this is GameObject) && !(this is Component)) _assets.Add(new WeakReference<Object>(this)); }
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => _id;
         public override string ToString() => name;
 
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o._destroyed;
@@ -30,7 +29,6 @@ namespace UnityEngine
         public override int GetHashCode() => _id;
 
         public static void Destroy(Object obj, float t = 0) { if (!IsNull(obj)) Engine.QueueDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object obj)
         {
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
@@ -238,7 +236,6 @@ namespace UnityEngine
         public void SendMessage(string method, object value = null) => Engine.SendMessage(this, method, value);
 
         public static GameObject Find(string name) => Engine.AllGameObjects.FirstOrDefault(g => g.name == name && g.IsLive && g.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.AllGameObjects.FirstOrDefault(g => g.tag == tag && g.IsLive && g.activeInHierarchy);
     }
 
     public class Component : Object

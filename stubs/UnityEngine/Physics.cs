@@ -11,9 +11,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
-    [Flags] public enum RigidbodyConstraints { None = 0, FreezeRotation = 112, FreezeAll = 126 }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
 
     public struct LayerMask
     {
@@ -24,7 +21,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string name) => Array.IndexOf(_layers, name) is int i && i >= 0 && name != "" ? i : -1;
-        public static string LayerToName(int layer) => layer >= 0 && layer < _layers.Length ? _layers[layer] : "";
         public static int GetMask(params string[] names) => names.Select(NameToLayer).Where(i => i >= 0).Aggregate(0, (m, i) => m | 1 << i);
     }
 
@@ -127,7 +123,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
-        public bool convex;
         internal override Vector3 HalfExtents => Vector3.Scale(sharedMesh?.bounds.size ?? Vector3.one, Scale) * 0.5f;
     }
 
@@ -156,13 +151,8 @@ namespace UnityEngine
         public Vector3 velocity, angularVelocity;
         public bool isKinematic, useGravity = true, detectCollisions = true;
         public float mass = 1, drag, angularDrag = 0.05f;
-        public RigidbodyConstraints constraints;
-        public RigidbodyInterpolation interpolation;
-        public CollisionDetectionMode collisionDetectionMode;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion q) => transform.rotation = q;
         public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -178,7 +168,6 @@ namespace UnityEngine
         public void AddRelativeForce(Vector3 f, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * f, mode);
         public void AddRelativeForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeForce(new Vector3(x, y, z), mode);
         public void Sleep() => velocity = Vector3.zero;
-        public void WakeUp() { }
 
         internal void Simulate(float dt)
         {
@@ -243,7 +232,6 @@ namespace UnityEngine
             collisionFlags = flags;
             return flags;
         }
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime + Physics.gravity * Time.deltaTime); return isGrounded; }
 
         void Hit(RaycastHit h, Vector3 motion) => SendMessage("OnControllerColliderHit",
             new ControllerColliderHit { controller = this, collider = h.collider, point = h.point, normal = h.normal, moveDirection = motion.normalized, moveLength = motion.magnitude });
@@ -278,7 +266,6 @@ namespace UnityEngine
     {
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         public static bool queriesHitTriggers = true;
-        public static bool autoSimulation = true;
         static readonly HashSet<(Collider, Collider)> _contacts = new HashSet<(Collider, Collider)>();
 
         static Physics() { Engine.FixedStep += Simulate; }

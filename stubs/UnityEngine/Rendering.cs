@@ -8,9 +8,8 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum CameraClearFlags { Skybox = 1, SolidColor, Depth, Nothing }
 
-    public class Texture : Object { public FilterMode filterMode = FilterMode.Bilinear; public int width = 1, height = 1, anisoLevel = 1; }
+    public class Texture : Object { public FilterMode filterMode = FilterMode.Bilinear; public int anisoLevel = 1; }
     public class Texture2D : Texture { }
     public class Sprite : Object { public Texture2D texture; }
     public class AudioClip : Object { }
@@ -29,7 +28,6 @@ namespace UnityEngine
         public Shader shader;
         public Color color = Color.white;
         public Texture mainTexture;
-        public int renderQueue = 2000;
         public Material() { shader = Shader.Find("Standard"); }
         public Material(Material source) { if (source != null) { name = source.name; shader = source.shader; color = source.color; mainTexture = source.mainTexture; Copy(source); } }
         public Material(Shader shader) { this.shader = shader; }
@@ -66,9 +64,7 @@ namespace UnityEngine
             get { if (!_instanced) { sharedMaterials = sharedMaterials.Select(m => m == null ? null : new Material(m)).ToArray(); _instanced = true; } return sharedMaterials; }
             set { sharedMaterials = value; _instanced = true; }
         }
-        public Material sharedMaterial { get => sharedMaterials.FirstOrDefault(); set => sharedMaterials = new[] { value }; }
         public Material material { get => materials.FirstOrDefault(); set => materials = new[] { value }; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, Vector3.one);
     }
     public class MeshRenderer : Renderer { }
@@ -77,8 +73,6 @@ namespace UnityEngine
     {
         readonly Dictionary<int, float> _weights = new Dictionary<int, float>();
         public Mesh sharedMesh;
-        public Transform[] bones = new Transform[0];
-        public Transform rootBone;
         public void SetBlendShapeWeight(int i, float w) => _weights[i] = w;
         public float GetBlendShapeWeight(int i) => _weights.TryGetValue(i, out var w) ? w : 0;
     }
@@ -88,19 +82,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, depth;
         public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public int cullingMask = ~0;
-        public bool orthographic;
-        public Vector3 WorldToScreenPoint(Vector3 p) => new Vector3(Screen.width / 2f + (p - transform.position).x, Screen.height / 2f + (p - transform.position).y, Vector3.Distance(p, transform.position));
-        public Vector3 ScreenToWorldPoint(Vector3 p) => transform.position + transform.forward * p.z;
-        public Ray ScreenPointToRay(Vector3 p) => new Ray(transform.position, transform.forward);
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-    public class Light : Behaviour { public float intensity = 1, range = 10; public Color color = Color.white; public LightType type = LightType.Point; }
+    public class Light : Behaviour { }
 
     public class AudioSource : Behaviour
     {
@@ -125,7 +110,6 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1;
-        public bool applyRootMotion;
         readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         readonly Dictionary<int, (string state, float time)> _layers = new Dictionary<int, (string, float)>();
@@ -134,15 +118,11 @@ namespace UnityEngine
 
         public string CurrentState(int layer = 0) => _layers.TryGetValue(layer, out var s) ? s.state : null;
         public void CrossFade(string state, float fade, int layer = -1, float normalizedTime = 0) => _layers[Math.Max(layer, 0)] = (state, 0);
-        public void CrossFadeInFixedTime(string state, float fade, int layer = -1) => CrossFade(state, fade, layer);
         public void Play(string state, int layer = -1, float normalizedTime = 0) => CrossFade(state, 0, layer);
         public void SetBool(string n, bool v) => _bools[n] = v;
         public bool GetBool(string n) => _bools.TryGetValue(n, out var v) && v;
         public void SetFloat(string n, float v) => _floats[n] = v;
         public float GetFloat(string n) => _floats.TryGetValue(n, out var v) ? v : 0;
-        public void SetTrigger(string n) => _bools[n] = true;
-        public void ResetTrigger(string n) => _bools[n] = false;
-        public void Rebind() { _layers.Clear(); _bools.Clear(); _floats.Clear(); }
 
         void Tick()
         {
@@ -168,25 +148,18 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public struct MainModule { internal ParticleSystem ps; public float duration { get; set; } public bool loop { get; set; } public Color startColor { get => ps._startColor; set => ps._startColor = value; } public float startSpeed { get => ps._speed; set => ps._speed = value; } public float startLifetime { get; set; } public float simulationSpeed { get; set; } }
-        public struct EmissionModule { internal ParticleSystem ps; public bool enabled { get => ps._emission; set => ps._emission = value; } public float rateOverTime { get; set; } }
         public struct CollisionModule { internal ParticleSystem ps; public bool enabled { get => ps._collision; set => ps._collision = value; } public bool sendCollisionMessages { get => ps._sendMessages; set => ps._sendMessages = value; } public LayerMask collidesWith { get => ps._collidesWith; set => ps._collidesWith = value; } }
-        internal Color _startColor = Color.white;
         internal float _speed = 20, _range = 100;
-        internal bool _emission = true, _collision, _sendMessages;
+        internal bool _collision, _sendMessages;
         internal LayerMask _collidesWith = ~0;
         bool _playing;
         readonly List<ParticleCollisionEvent> _events = new List<ParticleCollisionEvent>();
-        public MainModule main => new MainModule { ps = this };
-        public EmissionModule emission => new EmissionModule { ps = this };
         public CollisionModule collision => new CollisionModule { ps = this };
         public bool isPlaying => _playing;
-        public bool isEmitting => _playing && _emission;
-        public bool isStopped => !_playing;
+        public bool isEmitting => _playing;
 
         public void Play(bool withChildren = true) { _playing = true; if (_collision && _sendMessages) Emit(1); }
         public void Stop(bool withChildren = true) => _playing = false;
-        public void Pause(bool withChildren = true) => _playing = false;
         public void Clear(bool withChildren = true) => _events.Clear();
         public void Emit(int count)
         {

@@ -51,7 +51,6 @@ namespace UnityEngine.SceneManagement
         static SceneData _dontDestroy;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
 
         internal static SceneData ActiveData => _active ??= NewScene("Untitled", "", -1);
         internal static SceneData DontDestroyScene => _dontDestroy ??= new SceneData { name = "DontDestroyOnLoad", isLoaded = true, buildIndex = -1 };
@@ -106,7 +105,6 @@ namespace UnityEngine.SceneManagement
             d.isLoaded = false;
             _loaded.Remove(d);
             if (_active == d) _active = _loaded.FirstOrDefault();
-            sceneUnloaded?.Invoke(new Scene(d));
         }
 
         internal static void ProcessPending()
@@ -148,7 +146,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() => new Scene(ActiveData);
-        public static bool SetActiveScene(Scene s) { if (!s.IsValid()) return false; _active = s._data; return true; }
         public static Scene GetSceneByName(string name) => new Scene(_loaded.FirstOrDefault(d => d.name == name));
         public static Scene GetSceneByPath(string path) => new Scene(_loaded.FirstOrDefault(d => d.path == path));
         public static int sceneCount => _loaded.Count;
