@@ -111,9 +111,9 @@ public sealed class Assets
             model._faceMesh = Rend<SkinnedMeshRenderer>(t, "_face", 2);
             model._helms = Child<EquipDisplayArray>(t, "_helms");
             model._helms._displayArray = new[] { Rend<MeshRenderer>(model._helms.transform, "_helm").gameObject };
-            model._earDisplays = new[] { Rend<SkinnedMeshRenderer>(t, "_ears").gameObject };
+            model._earDisplays = new[] { Rend<SkinnedMeshRenderer>(t, "_ears").gameObject, Rend<SkinnedMeshRenderer>(t, "_ears2").gameObject };
             model._hairStyles = new[] { Rend<MeshRenderer>(t, "_hair") };
-            model._tailDisplays = new[] { Rend<SkinnedMeshRenderer>(t, "_tail").gameObject };
+            model._tailDisplays = new[] { Rend<SkinnedMeshRenderer>(t, "_tail").gameObject, Rend<SkinnedMeshRenderer>(t, "_tail2").gameObject };
             var render = m.GetComponent<RenderModify>();
             render._objModel = m;
             render._dynamicObjRenders = new List<MeshRenderer>();

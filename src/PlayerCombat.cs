@@ -14,6 +14,7 @@ public class PlayerCombat : NetworkBehaviour
     [Space]
     public SwingState _currentSwingState = SwingState.Swing_One;
     public ScriptableWeaponType _scriptableWeaponType = null;
+    private ScriptableWeaponType _unarmedWeaponType = null;
 
     /// <summary>
     /// These are default values that stay in use until an equipped weapon type overwrites them in
@@ -58,6 +59,7 @@ public class PlayerCombat : NetworkBehaviour
         _pInventory = GetComponent<PlayerInventory>();
         _pEquipment = GetComponent<PlayerEquipment>();
         _pVisual = GetComponent<PlayerVisual>();
+        _unarmedWeaponType = _scriptableWeaponType;
     }
 
     private void Update()
@@ -127,8 +129,7 @@ public class PlayerCombat : NetworkBehaviour
                 _rangeWeaponParticleSystem = null;
             }
 
-            // When unarmed, the last assigned _scriptableWeaponType supplies the values, so it
-            // must already be set, either in the inspector or by an earlier weapon.
+            _scriptableWeaponType = _unarmedWeaponType;
             _combatMoveDampen = _scriptableWeaponType._combatMoveDampen;
             _attackSwingCooldown = _scriptableWeaponType._attackSwingCooldown;
             _maxComboResetBuffer = _scriptableWeaponType._maxComboResetBuffer;

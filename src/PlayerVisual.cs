@@ -194,6 +194,9 @@ public class PlayerVisual : NetworkBehaviour
             _playerAppearanceProfile._setEye                = _eyeID;
             _playerAppearanceProfile._setMouth              = _mouthID;
             _playerAppearanceProfile._setHairStyle          = _hairStyleID;
+            _playerAppearanceProfile._setEar                = _earID;
+            _playerAppearanceProfile._setTail               = _tailID;
+            _playerAppearanceProfile._displayBoobs          = _displayBoobs;
             _playerAppearanceProfile._heightWeight          = _heightWeight;
             _playerAppearanceProfile._torsoWeight           = _torsoWeight;
             _playerAppearanceProfile._armWeight             = _armWeight;

@@ -174,6 +174,7 @@ public class ProfileDataSender : MonoBehaviour
         _pVisual._mouthID = _vProfile._setMouth;
         _pVisual._hairStyleID = _vProfile._setHairStyle;
         _pVisual._earID = _vProfile._setEar;
+        _pVisual._tailID = _vProfile._setTail;
         _pVisual._displayBoobs = _vProfile._displayBoobs; 
         _pVisual._heightWeight = _vProfile._heightWeight; 
         _pVisual._torsoWeight = _vProfile._torsoWeight; 

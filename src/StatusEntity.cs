@@ -308,10 +308,6 @@ public partial class StatusEntity : NetworkBehaviour
                 }
             }
 
-            // -- Tick rate
-            if (_condDat._currentRepeatRate < _condDat._scriptableCondition._repeatRate)
-                _condDat._currentRepeatRate += Time.deltaTime;
-
             // With a repeat rate of 0 or less the condition never ticks; its effect comes only
             // from being applied.
             if (_condDat._scriptableCondition._repeatRate > 0) // -- Default repeat rate is >= 1, else condition is consumed.

@@ -97,9 +97,15 @@ public class CharacterTests : GameTest
     }
 
     [Fact]
-    public void Leave_SavesTheLocalPlayersProfile()
+    public void Leave_SavesTheLocalPlayersProfile_AndItsLookComesBack()
     {
-        Create("Ada", 0.6f);
+        PlayerRaceModel preview = Creation._raceDisplayModels[0];
+        Create("Ada", 0.6f, () =>
+        {
+            if (!preview._baseBoobMesh.enabled) Creation.ToggleBoobs();
+            if (preview._SetEarIndex == 0) Creation.Apply_EarValue(1);
+            if (preview._SetTailIndex == 0) Creation.Apply_TailValue(1);
+        });
         Player player = Enter();
         player.GetComponent<PlayerInventory>()._currentCurrency = 42;
         Step(0.1f);
@@ -108,7 +114,12 @@ public class CharacterTests : GameTest
         Assert.Equal("Ada", file._nickName);
         Assert.Equal(42, file._currency);
         Assert.Equal(0.6f, file._appearanceProfile._torsoWeight);
+        Assert.True(file._appearanceProfile._displayBoobs);
+        Assert.Equal((1, 1), (file._appearanceProfile._setEar, file._appearanceProfile._setTail));
         Assert.Equal(MainMenuCondition.MainMenu, Menu._mainMenuCondition);
+        PlayerRaceModel model = Enter().GetComponent<PlayerVisual>()._raceModelObject.GetComponent<PlayerRaceModel>();
+        Assert.True(model._baseBoobMesh.enabled);
+        Assert.Equal((1, 1), (model._SetEarIndex, model._SetTailIndex));
     }
 
     [Fact]

@@ -103,7 +103,7 @@ public class CombatTests : GameTest
     }
 
     [Fact]
-    public void Ranged_ShotHitsTheCreepAhead()
+    public void Ranged_ShotHitsTheCreepAhead_AndRemovingTheBowBringsBackThePunches()
     {
         player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
         StatusEntity creep = Creep(Vector3.forward * 10);
@@ -111,6 +111,19 @@ public class CombatTests : GameTest
         Click();
         Assert.Equal("Bow_atk1", Anim.CurrentState(3));
         Assert.True(creep._currentHealth < 5);
+        Step(1f);
+        Press(KeyCode.Tab);
+        for (int i = 0; i < 3; i++) TabMenu._current.SelectNextCell();
+        Step(0.2f);
+        TabMenu._current._equipCell._listDataEntries.Single().ListEntry_isHighlighted(true);
+        Press(KeyCode.Mouse1);
+        Press(KeyCode.Tab);
+        StatusEntity near = Creep(Vector3.forward * 2);
+        Input.Press(KeyCode.Mouse0);
+        var swings = Enumerable.Range(0, 3).Select(i => { Step(i == 0 ? 0.1f : 0.8f); return Anim.CurrentState(3); }).ToArray();
+        Input.Release(KeyCode.Mouse0);
+        Assert.Equal(new[] { "Unarmed_atk1", "Unarmed_atk2", "Unarmed_atk3" }, swings);
+        Assert.True(near._currentHealth < 5);
         Assert.Empty(Errors);
     }
 

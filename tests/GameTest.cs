@@ -53,8 +53,8 @@ public abstract class GameTest : IDisposable
     protected static CharacterCreationManager Creation => Menu.GetComponent<CharacterCreationManager>();
     protected static string SlotFile(int i) => Path.Combine(Application.dataPath, "profileCollections", "characterProfile_" + i);
 
-    /// <summary>Makes a character in the selected slot through the creation screen.</summary>
-    protected static void Create(string nick, float torso)
+    /// <summary>Makes a character in the selected slot through the creation screen, with the given extra choices.</summary>
+    protected static void Create(string nick, float torso, Action choices = null)
     {
         Menu.Set_MenuCondition(1);
         Menu.Set_MenuCondition(2);
@@ -63,6 +63,7 @@ public abstract class GameTest : IDisposable
         ((Slider)Build.Get(Creation, "_bodySlider_torsoWidth")).value = torso;
         ((Slider)Build.Get(Creation, "_bodySlider_armWidth")).value = 0.25f;
         Creation.Apply_HairValue(1);
+        choices?.Invoke();
         ((InputField)Build.Get(Creation, "_characterNameInputField")).text = nick;
         Creation.CreateCharacter();
         Step(0.1f);

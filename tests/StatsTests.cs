@@ -27,8 +27,10 @@ public class StatsTests : GameTest
         ConditionListDataEntry icon = InGameUI._current._conditionDataEntires.Single();
         Assert.Equal(Regeneration._conditionIcon, ((Image)Build.Get(icon, "_conditionIcon")).sprite);
         Assert.Equal("3", ((Text)Build.Get(icon, "_conditionDurationCounter")).text);
-        Step(1.1f);
-        Assert.True(status._currentHealth > 45);
+        Step(0.5f);
+        Assert.Equal(45, status._currentHealth);
+        Step(0.6f);
+        Assert.Equal(50, status._currentHealth);
         Step(2f);
         Assert.Empty(status._appliedConditions);
         Assert.Empty(InGameUI._current._conditionDataEntires);
