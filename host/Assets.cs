@@ -152,6 +152,7 @@ public sealed class Assets
             Set(move, "jumpFallOff", new AnimationCurve(new Keyframe(0, 1), new Keyframe(0.65f, 0)));
             Set(move, "_baseGravityMultiplier", 1f);
             move.baseNormalSpeed = 25;
+            Set(move, "dashSpeed", 1.2f);
             var combat = p.GetComponent<PlayerCombat>();
             combat._meleeHitBox = hitBox;
             combat._scriptableWeaponType = WeaponTypes[0];
@@ -177,7 +178,10 @@ public sealed class Assets
             sphere.radius = 1.5f;
             jump.GetComponent<DamageCollider>()._parentObject = c;
             var creep = c.GetComponent<BasicCreep>();
-            Set(creep, "_creepSubCollider", c.GetComponent<CapsuleCollider>());
+            var body = c.GetComponent<CapsuleCollider>();
+            body.center = Vector3.up * 1.5f;
+            body.height = 5;
+            Set(creep, "_creepSubCollider", body);
             Set(creep, "_creepJumpAttackCollider", sphere);
             Set(creep, "_creepTag", Tag(c.transform));
             creep._pathFindCtrl = c.GetComponent<RaycastPathFinder>();
@@ -192,7 +196,6 @@ public sealed class Assets
         ItemPrefab = Prefab("_itemObject", i =>
         {
             i.layer = LayerMask.NameToLayer("Interactable");
-            i.GetComponent<CapsuleCollider>().isTrigger = true;
             i.GetComponent<ItemObject>()._rb = i.GetComponent<Rigidbody>();
             var visual = i.GetComponent<ItemObjectVisual>();
             visual._itemNameText = Tag(i.transform);

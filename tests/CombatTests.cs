@@ -128,6 +128,18 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void LockedOnBow_HitsTheTarget()
+    {
+        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+        StatusEntity creep = Creep(Vector3.forward * 10);
+        Press(KeyCode.Mouse1);
+        Press(KeyCode.Z);
+        Click();
+        Assert.True(Targeting._isTargetingEntity);
+        Assert.True(creep._currentHealth < 5);
+    }
+
+    [Fact]
     public void Melee_MissesAnEvasiveCreep()
     {
         StatusEntity creep = Creep(Vector3.forward * 2);

@@ -36,10 +36,11 @@ public class MovementTests : GameTest
         Assert.Equal(1f, P.transform.position.y);
         Input.Press(KeyCode.D);
         Step(0.1f);
+        float x = P.transform.position.x;
         Press(KeyCode.LeftShift);
-        Step(0.1f);
+        Step(0.45f);
         Input.Release(KeyCode.D);
-        Assert.True(P.transform.position.x > 50f);
+        Assert.InRange(P.transform.position.x - x, 13f, 15f);
         Assert.Empty(Errors);
     }
 
@@ -157,7 +158,7 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void Ladder_DownIsFasterThanUp_AndTheTopLetsGo()
+    public void Ladder_DownIsFasterThanUp_AndTheTopLeadsOntoTheLedge()
     {
         Hold(KeyCode.A, 0.5f);
         Hold(KeyCode.W, 0.5f);
@@ -165,7 +166,25 @@ public class MovementTests : GameTest
         Hold(KeyCode.S, 0.2f);
         Assert.Equal(1f, P.transform.position.y, 1);
         Hold(KeyCode.W, 1.2f);
+        Step(1f);
         Assert.False(Climb._isClimbing);
+        Assert.Equal(11f, P.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void Lift_RisesByTheKeyTrigger_WithThePlayerOnIt_AndLowersOnTheNextPress()
+    {
+        Transform lift = GameObject.Find("_lift").transform;
+        P.transform.position = new Vector3(12.5f, 1.5f, 0);
+        Step(0.5f);
+        Press(KeyCode.F);
+        Step(1f);
+        Assert.Equal(6f, lift.position.y, 1);
+        Assert.True(P.transform.position.y > 7f);
+        Press(KeyCode.F);
+        Step(1f);
+        Assert.Equal(0f, lift.position.y, 1);
+        Assert.True(P.transform.position.y < 1.5f);
     }
 
     [Fact]

@@ -227,15 +227,13 @@ public class StatsTests : GameTest
     }
 
     [Fact]
-    public void HubHelpers_RotateTheDisc_FollowTheCamera_ScaleTheFlare_AndMoveTheLift()
+    public void HubHelpers_RotateTheDisc_FollowTheCamera_AndScaleTheFlare()
     {
         EnterAs();
-        Transform platform = GameObject.Find("_movingPlatform").transform, lift = GameObject.Find("_lift").transform;
+        Transform platform = GameObject.Find("_movingPlatform").transform;
         Quaternion turned = platform.rotation;
-        lift.GetComponent<LerpPosition>().Apply_PositionIndex(1);
         Step(1f);
         Assert.True(Quaternion.Angle(turned, platform.rotation) > 20f);
-        Assert.True(lift.position.y > 5f);
         Transform camera = CameraFunction._current._mainCamera.transform;
         Assert.Equal(camera.position / 100f, GameObject.Find("_skyboxCamera").transform.localPosition);
         float distance = Vector3.Distance(camera.position, GameObject.Find("_lamp").transform.position);

@@ -138,6 +138,23 @@ public class WorldTests : GameTest
     }
 
     [Fact]
+    public void PortalLoad_CursorGoesDownWithS_AndUpWithW()
+    {
+        Create("Ada", 0.6f);
+        UsePortal(Enter(), 2f);
+        var cursor = (Rigidbody)Build.Get(LoadSceneManager._current, "_loadCursorRb");
+        Input.Press(KeyCode.S);
+        Step(0.5f);
+        Input.Release(KeyCode.S);
+        float low = cursor.position.y;
+        Assert.True(low < -1f);
+        Input.Press(KeyCode.W);
+        Step(0.5f);
+        Input.Release(KeyCode.W);
+        Assert.True(cursor.position.y > low + 1f);
+    }
+
+    [Fact]
     public void Portal_Closed_DoesNothing_LocalOne_TeleportsInTheMap_EmptyOne_Warns()
     {
         Create("Ada", 0.6f);
@@ -244,23 +261,21 @@ public class WorldTests : GameTest
     }
 
     [Fact]
-    public void Pathfinder_WalksTheMeshToItsTarget_AndStopsNearIt()
+    public void Pathfinder_WalksTheMeshToItsWaypoint_AndStopsNearIt()
     {
-        Player player = EnterField();
+        EnterField();
         var walker = Object.FindObjectOfType<PathfindController>();
-        walker._target = player.transform;
         Step(6f);
+        Assert.Equal("_waypoint", walker._target.name);
         Assert.True(walker._isStoppedAndNearTarget);
-        Assert.InRange(Vector3.Distance(walker.transform.position, player.transform.position), 3, 7);
+        Assert.InRange(Vector3.Distance(walker.transform.position, walker._target.position), 3, walker._targetStoppingDistance);
     }
 
     [Fact]
     public void Pathfinder_DropsATargetInAnotherScene_AndHeadsBackToItsPost()
     {
-        Player player = EnterField();
+        EnterField();
         var walker = Object.FindObjectOfType<PathfindController>();
-        walker._target = player.transform;
-        Step(3f);
         float away = Vector3.Distance(walker.transform.position, walker._setPos);
         walker._target = GameManager._current.transform;
         Step(3f);

@@ -178,7 +178,7 @@ namespace UnityEngine
             var own = GetComponentsInChildren<Collider>();
             Collider col = own.FirstOrDefault(c => !c.isTrigger);
             float bottom = col != null ? transform.position.y - col.Min.y : 0;
-            if (step.y < 0 && Physics.Cast(gameObject.scene, transform.position, Vector3.down, 0, bottom + -step.y, ~0, QueryTriggerInteraction.Ignore, own, out var hit))
+            if (col != null && step.y < 0 && Physics.Cast(gameObject.scene, transform.position, Vector3.down, 0, bottom + -step.y, ~0, QueryTriggerInteraction.Ignore, own, out var hit))
             {
                 transform.position = new Vector3(transform.position.x + step.x, hit.point.y + bottom, transform.position.z + step.z);
                 velocity = new Vector3(velocity.x, 0, velocity.z) * Math.Max(0, 1 - 5 * dt);
