@@ -112,9 +112,7 @@ public class CombatTests : GameTest
         Assert.Equal("Bow_atk1", Anim.CurrentState(3));
         Assert.True(creep._currentHealth < 5);
         Step(1f);
-        Press(KeyCode.Tab);
-        for (int i = 0; i < 3; i++) TabMenu._current.SelectNextCell();
-        Step(0.2f);
+        OpenTabMenuAt(3);
         TabMenu._current._equipCell._listDataEntries.Single().ListEntry_isHighlighted(true);
         Press(KeyCode.Mouse1);
         Press(KeyCode.Tab);

@@ -40,6 +40,14 @@ public abstract class GameTest : IDisposable
         Engine.Step(Frame);
     }
 
+    /// <summary>Opens the tab menu with its key and pages forward to the given cell.</summary>
+    protected static void OpenTabMenuAt(int cell)
+    {
+        Press(KeyCode.Tab);
+        for (int i = 0; i < cell; i++) TabMenu._current.SelectNextCell();
+        Step(0.2f);
+    }
+
     protected static string ConsoleText => ((UnityEngine.UI.Text)Build.Get(HostConsole._current, "_consoleTextField")).text;
 
     /// <summary>Types a line into the server console, as AtlyssNetworkManager does on Enter.</summary>

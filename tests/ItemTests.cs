@@ -88,10 +88,7 @@ public class ItemTests : GameTest
     {
         Get("Slime Gel", 5);
         Inv._currentCurrency = 40;
-        Press(KeyCode.Tab);
-        Tab.SelectNextCell();
-        Tab.SelectNextCell();
-        Step(0.2f);
+        OpenTabMenuAt(2);
         Row(Tab._itemCell, "Slime Gel").ListEntry_isHighlighted(true);
         Input.Press(KeyCode.Q);
         Step(0.3f);
@@ -118,9 +115,7 @@ public class ItemTests : GameTest
     public void Equip_ByRightClick_FillsTheSlot_ShowsIt_AddsItsStats_AndTogglesOff()
     {
         Get("Cloth Shirt", 1);
-        Press(KeyCode.Tab);
-        for (int i = 0; i < 3; i++) Tab.SelectNextCell();
-        Step(0.2f);
+        OpenTabMenuAt(3);
         int attack = _player.GetComponent<PlayerStats>()._statStruct._attack;
         Row(Tab._equipCell, "Cloth Shirt").ListEntry_isHighlighted(true);
         Press(KeyCode.Mouse1);
@@ -147,9 +142,7 @@ public class ItemTests : GameTest
         Get("Wooden Sword", 1);
         Get("Wooden Bow", 1);
         Get("Wooden Shield", 1);
-        Press(KeyCode.Tab);
-        for (int i = 0; i < 3; i++) Tab.SelectNextCell();
-        Step(0.2f);
+        OpenTabMenuAt(3);
         Tab._equipCell.PromptCmd_EquipItem(0);
         Step(0.4f);
         Row(Tab._equipCell, "Wooden Bow").InGameUICells_InitPrompt();
