@@ -107,6 +107,7 @@ public class CombatTests : GameTest
     {
         player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
         StatusEntity creep = Creep(Vector3.forward * 10);
+        ((ScriptableBasicCreep)creep.GetComponent<BasicCreep>()._scriptableCreep)._chanceToJumpAtTarget = 0; // the shot creep charges but does not hit into the punches
         Press(KeyCode.Z);
         Click();
         Assert.Equal("Bow_atk1", Anim.CurrentState(3));

@@ -178,7 +178,9 @@ namespace UnityEngine
             var own = GetComponentsInChildren<Collider>();
             Collider col = own.FirstOrDefault(c => !c.isTrigger);
             float bottom = col != null ? transform.position.y - col.Min.y : 0;
-            if (col != null && step.y < 0 && Physics.Cast(gameObject.scene, transform.position, Vector3.down, 0, bottom + -step.y, ~0, QueryTriggerInteraction.Ignore, own, out var hit))
+            // A ray does not meet a collider it starts inside: only what lies below the pivot holds the body.
+            var ignore = own.Concat(Physics.Overlap(gameObject.scene, transform.position, 0, ~0, QueryTriggerInteraction.Ignore).Where(c => c.Max.y > transform.position.y + 1e-4f)).ToArray();
+            if (col != null && step.y < 0 && Physics.Cast(gameObject.scene, transform.position, Vector3.down, 0, bottom + -step.y, ~0, QueryTriggerInteraction.Ignore, ignore, out var hit))
             {
                 transform.position = new Vector3(transform.position.x + step.x, hit.point.y + bottom, transform.position.z + step.z);
                 velocity = new Vector3(velocity.x, 0, velocity.z) * Math.Max(0, 1 - 5 * dt);
