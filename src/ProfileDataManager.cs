@@ -27,6 +27,27 @@ public class ColorAdjustShader_Profile
 }
 
 
+/// <summary>
+/// Admits only the types a saved character file holds, so reading a profile rebuilds no other type.
+/// </summary>
+public class ProfileFileBinder : SerializationBinder
+{
+    static readonly System.Type[] _profileTypes =
+    {
+        typeof(CharacterFile), typeof(PlayerAppearance_Profile), typeof(ColorAdjustShader_Profile),
+        typeof(PlayerStats_Profile), typeof(AttributeData), typeof(ItemData),
+    };
+
+    public override System.Type BindToType(string assemblyName, string typeName)
+    {
+        foreach (System.Type _type in _profileTypes)
+            if (_type.FullName == typeName) return _type;
+
+        throw new SerializationException($"Type '{typeName}' is not part of a character file.");
+    }
+}
+
+
 public class ProfileDataManager : MonoBehaviour
 {
     public static ProfileDataManager _current;
@@ -173,13 +194,24 @@ public class ProfileDataManager : MonoBehaviour
 
         // Load File
         {
-            IFormatter _formatter = new BinaryFormatter();
+            IFormatter _formatter = new BinaryFormatter() { Binder = new ProfileFileBinder() };
             Stream _stream = new FileStream(_dataPath + string.Format("/characterProfile_{0}",
                 _index), FileMode.Open, FileAccess.Read);
 
 
-            _characterFiles[_index] = (CharacterFile)_formatter.Deserialize(_stream);
-            _stream.Close();
+            // A corrupt or refused file reads as an empty slot; the stream is closed either way.
+            try
+            {
+                _characterFiles[_index] = (CharacterFile)_formatter.Deserialize(_stream);
+            }
+            catch (SerializationException)
+            {
+                _characterFiles[_index]._isEmptySlot = true;
+            }
+            finally
+            {
+                _stream.Close();
+            }
         }
     }
 
