@@ -1,8 +1,9 @@
 // The map scenes the engine's editor would hold, built in code into the scene being loaded: each has
 // a MapInstance with a spawn point, a skybox camera and a ground plane. The hub adds a portal to the
 // field, a ladder with a ledge at its top, a rotating platform, a lift raised and lowered by the key
-// interact trigger beside it, a lamp, a zone trigger and a lexicon trigger; the field a creep spawner,
-// a portal back to the hub and a path follower with a waypoint to walk to.
+// interact trigger beside it, a lamp, a zone trigger and a lexicon trigger; the field, an abstract map
+// (each entry loads a copy of its own), a creep spawner, a portal back to the hub and a path follower
+// with a waypoint to walk to.
 using System;
 using Mirror;
 using UnityEngine;
@@ -41,7 +42,7 @@ public static class Maps
 
     public static void Field()
     {
-        Map("Field", ZoneType.Field);
+        Map("Field", ZoneType.Field).GetComponentInParent<MapInstance>()._forceAbstractInstance = true;
         Portal(new Vector3(0, 1, 10), Scenes.Hub);
         var spawner = Obj("_creepSpawner", null, typeof(NetworkIdentity), typeof(CreepSpawner)).GetComponent<CreepSpawner>();
         spawner.transform.position = new Vector3(0, 0, 25);

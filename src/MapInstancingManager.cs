@@ -80,6 +80,9 @@ public class MapInstancingManager : MonoBehaviour
         SceneManager.MoveGameObjectToScene(_player.gameObject, SceneManager.GetActiveScene()); //Put player in first scene, for safety.
 
         //Forcefully Create Instance IF Not Exist.------------------
+        if (_loadedInstances.Count == 0)
+            yield return Server_LoadScene(_newScene);
+
         for (int i = 0; i < _loadedInstances.Count; i++)
             if (_loadedInstances[i]._loadedScene.path == _newScene)
             {
@@ -92,7 +95,7 @@ public class MapInstancingManager : MonoBehaviour
                 if (i >= _loadedInstances.Count - 1)
                 {
                     // Reached only on the last entry with no match, so a map is loaded when none
-                    // exists yet; with an empty list nothing loads here.
+                    // exists yet; an empty list is handled above.
                     yield return Server_LoadScene(_newScene);
                     break;
                 }
@@ -104,12 +107,13 @@ public class MapInstancingManager : MonoBehaviour
                 if (_instance._loadedScene.path == _newScene)
                 {
                     _newInstance = _instance;
-                    // Every matching instance moves the player in turn, so with several copies of
-                    // one map the last one wins.
-                    SceneManager.MoveGameObjectToScene(_player.gameObject, _instance._loadedScene);
-                    _instance._peersInInstance.Add(_player.netIdentity);
-                    _instance.SendPeer_ToSpawnPoint(_player.gameObject, _instance._instanceSpawnPoints, _spawnIndex);
+                    // With several copies of one map the last one, the newest, is kept; the player
+                    // is moved into that one only.
                 }   
+
+        SceneManager.MoveGameObjectToScene(_player.gameObject, _newInstance._loadedScene);
+        _newInstance._peersInInstance.Add(_player.netIdentity);
+        _newInstance.SendPeer_ToSpawnPoint(_player.gameObject, _newInstance._instanceSpawnPoints, _spawnIndex);
 
         SceneMessage _sceneMessage = new SceneMessage()
         {

@@ -198,6 +198,19 @@ public class WorldTests : GameTest
     }
 
     [Fact]
+    public void AbstractMap_ReenteredWhileItsCopyIsLoaded_TakesThePlayerIntoANewCopyOnly()
+    {
+        Player player = EnterField();
+        UsePortal(player, 4.7f);
+        UsePortal(player, 1.5f);
+        MapInstance[] fields = Maps._loadedInstances.Where(m => m._loadedScene.path == Scenes.Field).ToArray();
+        Assert.Equal(2, fields.Length);
+        Assert.Equal(fields[1]._loadedScene, player.gameObject.scene);
+        Assert.Single(fields[1]._peersInInstance);
+        Assert.Single(fields[0]._peersInInstance); // the earlier visit only
+    }
+
+    [Fact]
     public void Triggers_ToggleByKey_AndByZone_LexiconShowsItsText()
     {
         Create("Ada", 0.6f);
