@@ -287,17 +287,18 @@ public class CharacterSelectManager : MonoBehaviour
 
     public void Send_CharacterFile() {
         if(!NetworkClient.active) return;
-        // The flag is set right after starting the coroutine; if the client is not connected, the
-        // coroutine ends at once and the flag stays set.
+        // The flag is set before starting the coroutine; if the client is not connected, the
+        // coroutine ends at once and clears it.
         if(_isSendingCharacterFile) return;
 
-        StartCoroutine(Process_SendCharacterFile());
         _isSendingCharacterFile=true;
+        StartCoroutine(Process_SendCharacterFile());
     }
 
     IEnumerator Process_SendCharacterFile() {
 
          if(!NetworkClient.isConnected) {
+            _isSendingCharacterFile=false;
             yield break;
         }
 

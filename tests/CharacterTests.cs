@@ -97,6 +97,18 @@ public class CharacterTests : GameTest
     }
 
     [Fact]
+    public void Enter_WhileAJoinIsStillConnecting_DoesNotBlockALaterEnter()
+    {
+        Create("Ada", 0.6f);
+        Menu.Connect_ToServer();
+        Step(0.85f);
+        Assert.True(NetworkClient.isConnecting);
+        Select.Send_CharacterFile();
+        Step(0.1f);
+        Assert.NotNull(Enter());
+    }
+
+    [Fact]
     public void Leave_SavesTheLocalPlayersProfile_AndItsLookComesBack()
     {
         PlayerRaceModel preview = Creation._raceDisplayModels[0];
