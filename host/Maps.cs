@@ -1,7 +1,8 @@
 // The map scenes the engine's editor would hold, built in code into the scene being loaded: each has
 // a MapInstance with a spawn point, a skybox camera and a ground plane. The hub adds a portal to the
 // field, a ladder with a ledge at its top, a rotating platform, a lift raised and lowered by the key
-// interact trigger beside it, a lamp, a zone trigger and a lexicon trigger; the field, an abstract map
+// interact trigger beside it, a lamp, a zone trigger, a lexicon trigger, a round rock and a collision-only
+// mesh; the field, an abstract map
 // (each entry loads a copy of its own), a creep spawner, a portal back to the hub and a path follower
 // with a waypoint to walk to.
 using System;
@@ -38,6 +39,13 @@ public static class Maps
         Interact(new Vector3(10, 1, 0), new Vector3(2, 16, 2), true, raise, lower);
         Interact(new Vector3(10, 1, 10), Vector3.one * 2, false, new UnityEvent(), new UnityEvent());
         Box("_lexiconTrigger", null, "Trigger", new Vector3(-10, 1, 10), Vector3.one * 2, true, typeof(LexiconTrigger));
+        var rock = Obj("_rock", environment, typeof(SphereCollider));
+        rock.layer = LayerMask.NameToLayer("Ground");
+        rock.transform.position = new Vector3(-20, 0, -20);
+        rock.GetComponent<SphereCollider>().radius = 2;
+        var mesh = Obj("_collisionMesh", environment, typeof(MeshCollider));
+        mesh.layer = LayerMask.NameToLayer("Ground");
+        mesh.transform.position = new Vector3(20, 0, -20);
     }
 
     public static void Field()

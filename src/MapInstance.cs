@@ -285,12 +285,12 @@ public class MapInstance : NetworkBehaviour
             {
                 if (!_boxCollider.isTrigger)
                 {
-                    // Empty objects are created here, so the box and sphere copies get a
-                    // default-size collider plus the source transform rather than the source's
-                    // size or centre.
+                    // Empty objects are created here, so the box and sphere copies take the
+                    // source's size or radius and centre along with the source transform below.
                     _newCollider = new GameObject($"_hostCameraCollider_{cc}");
                     BoxCollider _newBoxCollider = _newCollider.AddComponent<BoxCollider>();
-                    _newBoxCollider = _boxCollider;
+                    _newBoxCollider.size = _boxCollider.size;
+                    _newBoxCollider.center = _boxCollider.center;
                 }
             }
 
@@ -298,10 +298,10 @@ public class MapInstance : NetworkBehaviour
             {
                 if (!_meshCollider.isTrigger)
                 {
-                    // Mesh colliders are cloned whole, keeping the mesh, with the renderer hidden
-                    // so only collision remains.
+                    // Mesh colliders are cloned whole, keeping the mesh, with the renderer (if
+                    // any) hidden so only collision remains.
                     _newCollider = Instantiate(_environmentColliders[cc].gameObject);
-                    _newCollider.GetComponent<MeshRenderer>().enabled = false;
+                    if (_newCollider.TryGetComponent(out MeshRenderer _meshRenderer)) _meshRenderer.enabled = false;
                     MeshCollider _newMeshCollider = _newCollider.AddComponent<MeshCollider>();
                     _newMeshCollider = _meshCollider;
                 }
@@ -313,7 +313,8 @@ public class MapInstance : NetworkBehaviour
                 {
                     _newCollider = new GameObject($"_hostCameraCollider_{cc}");
                     SphereCollider _newSphereCollider = _newCollider.AddComponent<SphereCollider>();
-                    _newSphereCollider = _sphereCollider;
+                    _newSphereCollider.radius = _sphereCollider.radius;
+                    _newSphereCollider.center = _sphereCollider.center;
                 }
             }
 
@@ -453,13 +454,13 @@ public class MapInstance : NetworkBehaviour
 
         RenderSettings.fogMode = _fogMode;
         RenderSettings.fogColor = _environmentColor;
-        // The skybox density goes to the global fog and the main-camera density to the
-        // CameraFogDensity component, despite what the field names suggest.
-        RenderSettings.fogDensity = _skybox_fogDensity;
+        // The main-camera density goes to the global fog and the skybox density to the skybox
+        // camera's CameraFogDensity component.
+        RenderSettings.fogDensity = _mainCam_fogDensity;
 
         if (_skyboxCamFogParams)
         {
-            _skyboxCamFogParams.fogDensity = _mainCam_fogDensity;
+            _skyboxCamFogParams.fogDensity = _skybox_fogDensity;
         }
     }
 }

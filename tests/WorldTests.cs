@@ -185,6 +185,18 @@ public class WorldTests : GameTest
     }
 
     [Fact]
+    public void HostInAMap_GetsCopiesOfItsSolidColliders_WithTheirShapes()
+    {
+        Create("Ada", 0.6f);
+        Enter();
+        var copies = (System.Collections.Generic.List<GameObject>)Build.Get(Maps._loadedInstances.Single(), "_environmentHostColliders");
+        Vector3 ledge = Named<BoxCollider>("_ladderLedge").transform.position, rock = Named<SphereCollider>("_rock").transform.position;
+        Assert.Equal(new Vector3(3, 0.5f, 8), copies.Single(c => c.transform.position == ledge).GetComponent<BoxCollider>().size);
+        Assert.Equal(2, copies.Single(c => c.transform.position == rock).GetComponent<SphereCollider>().radius);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void Map_LeftBeforeItsLoadDelay_StaysLoadedUntilTheDelayHasPassed()
     {
         Player player = EnterField();
