@@ -209,7 +209,7 @@ public class HostConsole : MonoBehaviour
         if (_cmdValidation.Length > 1)
             _outputField = _cmdValidation[1]; 
 
-        if (_slashContact != string.Empty && _message.Contains('/')) 
+        if (_slashContact != string.Empty && _message.StartsWith('/')) 
         {
             New_LogMessage(_message); 
             _cmdManager.Init_ConsoleCommand(_slashContact, _outputField);
@@ -230,11 +230,11 @@ public class HostConsole : MonoBehaviour
     void Iterate_DataListEntries() 
     {
         if (!NetworkServer.active) return; 
-        for (int i = 0; i < _instanceListEntries.Count; i++)
+        for (int i = _instanceListEntries.Count - 1; i >= 0; i--)
         {
             if (_instanceListEntries[i] == null || _instanceListEntries[i]._netId == null)
             {
-                Destroy(_instanceListEntries[i].gameObject); 
+                if (_instanceListEntries[i] != null) Destroy(_instanceListEntries[i].gameObject); 
                 _instanceListEntries.RemoveAt(i); 
             }
         }
