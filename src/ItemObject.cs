@@ -61,8 +61,11 @@ public class ItemObject : NetworkBehaviour, IInteractable {
             Invoke(nameof(UnspawnObject), 0.6f);
         }
 
-        // The RPC runs on the server and on clients, so everyone starts the fly-to-player motion
-        // before the object is gone.
+        // The RPC runs only on clients (a host included), so the server marks the pickup itself;
+        // everyone then starts the fly-to-player motion before the object is gone.
+        _canPickUp = false;
+        _isPickedUp = true;
+        _playerPickupParentID = _netID;
         Rpc_Pickup(_netID);
     }
 
@@ -202,9 +205,8 @@ public class ItemObject : NetworkBehaviour, IInteractable {
             GetComponent<CapsuleCollider>().enabled = false;
             Vector3 _direction = Vector3.zero;
             _direction = _playerPickupParentID.gameObject.transform.position - transform.position;
-            // Relative force is applied in the item's local axes, while the direction is in world
-            // space.
-            _rb.AddRelativeForce(_direction.normalized * 14.5f, ForceMode.Force);
+            // The direction is in world space, so the force is applied in world axes.
+            _rb.AddForce(_direction.normalized * 14.5f, ForceMode.Force);
         }
 
         Handle_CheckItemObjectCollider();

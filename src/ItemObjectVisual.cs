@@ -161,7 +161,7 @@ public class ItemObjectVisual : NetworkBehaviour
             Vector3 _dir = _itemObject._playerPickupParentID.transform.position - transform.position;
             // The step scales with the remaining distance, so the item slows as it nears the
             // player and never quite lands on them.
-            transform.Translate((_dir) * 17.85f * Time.deltaTime);
+            transform.Translate((_dir) * 17.85f * Time.deltaTime, Space.World);
         }
 
         if (_itemObject._isPickedUp)
