@@ -85,7 +85,7 @@ public class AttributeListDataEntry : ListDataEntry
 
         if (pStats._currentAttributePoints <= 0 || !Player._mainPlayer._inUI)
         {
-            CancelInvoke(nameof(Init_ApplyAttributePoint));
+            CancelInvoke(nameof(Apply_AttributePoint));
             return;
         }
 
@@ -98,8 +98,8 @@ public class AttributeListDataEntry : ListDataEntry
 
     public void Cancel_AttributePointInput()
     {
-        if (IsInvoking("Init_ApplyAttributePoint"))
-            CancelInvoke(nameof(Init_ApplyAttributePoint));
+        if (IsInvoking("Apply_AttributePoint"))
+            CancelInvoke(nameof(Apply_AttributePoint));
     }
 
     private void Handle_AttributeButtonState()

@@ -6,11 +6,11 @@ public class AutoLoad : MonoBehaviour
     [SerializeField] bool isBootStrapScene = false;
 
     /// <summary>
-    /// Update schedules a new Invoke every frame while the flag is on; the scene load fires 0.85 s
-    /// after the first one.
+    /// Update schedules the Invoke while the flag is on and none is pending; the scene load fires
+    /// 0.85 s after it.
     /// </summary>
     void Update() {
-        if(isBootStrapScene) {
+        if(isBootStrapScene && !IsInvoking("LoadFromBootStrap")) {
             Invoke("LoadFromBootStrap", 0.85f);
         }
     }

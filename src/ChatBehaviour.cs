@@ -147,6 +147,7 @@ public class ChatBehaviour : NetworkBehaviour
     void Buffer_InputField()
     {
         // Restarts the 0.25 second window instead of stacking a second reset.
+        inputBuffer = true;
         if (IsInvoking("Reset_InputBuffer")) CancelInvoke("Reset_InputBuffer");
         Invoke("Reset_InputBuffer", 0.25f);
     }

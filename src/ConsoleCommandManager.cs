@@ -67,6 +67,7 @@ public class ConsoleCommandManager : MonoBehaviour
             else
             {
                 _hostConsole.Init_ServerMessage("Server shutdown cancelled.");
+                base.StopAllCoroutines(); 
                 _isEmittingShutdown = false; 
             }
         }

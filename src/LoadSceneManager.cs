@@ -101,6 +101,9 @@ public class LoadSceneManager : MonoBehaviour
     }
     public void Disable_LoadScreen()
     {
+        // Pending effect and cursor calls from Init_LoadScreen are dropped with the fade-in.
+        CancelInvoke();
+        _fadeIn = false;
         _loadSwirlEffect.Stop();
         _loadCursorEffect.Stop();
         _loadIcoEffect.Stop();

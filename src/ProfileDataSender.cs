@@ -60,6 +60,8 @@ public class ProfileDataSender : MonoBehaviour
         HostConsole._current.New_LogMessage($"Profile player data recieved from connection ID {_conn.connectionId}.");
 
         yield return new WaitForSeconds(0.65f);
+        // A connection that dropped during the delay gets no player object.
+        if (!NetworkServer.connections.ContainsKey(_conn.connectionId)) yield break;
 
         GameObject newPlayer = Instantiate(_nM.playerPrefab); 
         Player player = newPlayer.GetComponent<Player>();
