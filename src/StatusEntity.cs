@@ -215,6 +215,7 @@ public partial class StatusEntity : NetworkBehaviour
                 if (!_isCreep._scriptableCreep._showHealthBar || _currentHealth <= 0)
                 {
                     _healthBarObject.SetActive(false);
+                    return;
                 }
                 else
                 {
@@ -270,9 +271,8 @@ public partial class StatusEntity : NetworkBehaviour
         if (_currentHealth <= 0)
         {
             // On death each condition's start effect runs once more; ScriptableCombatStatCondition
-            // ignores it because health is 0. Removing at i while counting up skips the next
-            // entry.
-            for (int i = 0; i < _appliedConditions.Count; i++)
+            // ignores it because health is 0. Counting down, so removing at i skips no entry.
+            for (int i = _appliedConditions.Count - 1; i >= 0; i--)
             {
                 ConditionData _condDat = _appliedConditions[i];
                 _condDat._scriptableCondition.Init_ConditionEffect(this);
@@ -287,7 +287,7 @@ public partial class StatusEntity : NetworkBehaviour
             return;
         }
 
-        for (int i = 0; i < _appliedConditions.Count; i++)
+        for (int i = _appliedConditions.Count - 1; i >= 0; i--)
         {
             ConditionData _condDat = _appliedConditions[i];
 
@@ -305,6 +305,7 @@ public partial class StatusEntity : NetworkBehaviour
 
                     if (isServer) // -- Prevents this call from erroring on client, allow server to do this step.
                         _syncConditions.RemoveAt(i);
+                    continue;
                 }
             }
 

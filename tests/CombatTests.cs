@@ -73,6 +73,19 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void HitCreep_ShowsItsHealthBar_UnlessItsDataHidesIt()
+    {
+        StatusEntity creep = Creep(Vector3.forward * 2);
+        var bar = (GameObject)Build.Get(creep, "_healthBarObject");
+        Press(KeyCode.Z);
+        Click();
+        Assert.True(bar.activeSelf);
+        creep.GetComponent<Creep>()._scriptableCreep._showHealthBar = false;
+        Engine.Step(Frame);
+        Assert.False(bar.activeSelf);
+    }
+
+    [Fact]
     public void Melee_ComboRunsThreeSwings_AndRestartsAfterAPause()
     {
         Press(KeyCode.Z);

@@ -59,6 +59,23 @@ public class StatsTests : GameTest
     }
 
     [Fact]
+    public void StackedCondition_BothStacksEndInTheSameFrame_OnExpiryAndOnDeath()
+    {
+        var status = EnterAs().GetComponent<StatusEntity>();
+        Regeneration._isStackable = true;
+        Regeneration.Apply_ConditionToEntity(status);
+        Regeneration.Apply_ConditionToEntity(status);
+        for (int i = 0; i < 300 && status._appliedConditions.Count == 2; i++) Engine.Step(Frame);
+        Assert.Empty(status._appliedConditions);
+        Regeneration.Apply_ConditionToEntity(status);
+        Regeneration.Apply_ConditionToEntity(status);
+        status._currentHealth = 0;
+        Engine.Step(Frame);
+        Assert.Empty(status._appliedConditions);
+        Assert.Empty(status._syncConditions);
+    }
+
+    [Fact]
     public void CreepKillExp_LevelsUp_WithPoints_FullHeal_AndMessages()
     {
         Player player = EnterAs();
