@@ -497,10 +497,10 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
             return;
         }
 
-        // On a host the creep may sit in a scene the local player isn't in, so its renderers stay
-        // hidden.
+        // On a host the creep may sit in a scene the local player isn't in, or spawn before the
+        // local player exists, so its renderers stay hidden.
         if (this.isServer && this.isClient) {
-            if (this.gameObject.scene != Player._mainPlayer.gameObject.scene) {
+            if (!Player._mainPlayer || this.gameObject.scene != Player._mainPlayer.gameObject.scene) {
                 return;
             }
         }

@@ -112,6 +112,19 @@ public class WorldTests : GameTest
     }
 
     [Fact]
+    public void Creep_SpawnedBeforeTheLocalPlayerExists_SpawnsWithoutErrors()
+    {
+        Menu.Init_MultiplayerHost();
+        Step(0.1f);
+        GameObject go = Object.Instantiate(AtlyssNetworkManager._current._networkObjectLibrary._creepObjects[0]);
+        var creep = go.GetComponent<BasicCreep>();
+        creep._scriptableCreep = GameManager._current._cachedScriptableCreeps[0];
+        NetworkServer.Spawn(go);
+        Step(0.5f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void CreepFallenOutOfTheWorld_DiesWithoutExp_AndComesBack()
     {
         Player player = EnterField();
