@@ -141,7 +141,7 @@ public class PathfindController : NetworkBehaviour
 
                 if (NavMesh.SamplePosition(_setDestination, out _meshHit, 5, NavMesh.AllAreas))
                 {
-                    bool _calc = NavMesh.CalculatePath(transform.position, _setDestination, NavMesh.AllAreas, _navMeshPath);
+                    bool _calc = NavMesh.CalculatePath(transform.position, _meshHit.position, NavMesh.AllAreas, _navMeshPath);
 
                     if (_calc)
                     {
@@ -258,9 +258,9 @@ public class PathfindController : NetworkBehaviour
             {
                 // Jumps only when the current corner lies on an off-mesh link collider, within
                 // 0.035 units.
-                Collider[] _offMeshLink = Physics.OverlapSphere(_foundCorners[_setDestinationQuery], 0.035f, LayerMask.GetMask("OffMeshLink"));
+                int _offMeshLink = _physScene.OverlapSphere(_foundCorners[_setDestinationQuery], 0.035f, new Collider[1], LayerMask.GetMask("OffMeshLink"), QueryTriggerInteraction.UseGlobal);
 
-                if (_offMeshLink.Length > 0)
+                if (_offMeshLink > 0)
                 {
                     if (_canJump)
                     {
@@ -313,7 +313,7 @@ public class PathfindController : NetworkBehaviour
 
         // Creatures do not push forward while a PlayerObject is anywhere above the jump-check
         // point within a 3.5 radius.
-        bool _spherecast = Physics.SphereCast(_rayCaster_jumpCheck.position, 3.5f, Vector3.up, out RaycastHit _aheadCheck, Mathf.Infinity, LayerMask.GetMask("PlayerObject"));
+        bool _spherecast = _physScene.SphereCast(_rayCaster_jumpCheck.position, 3.5f, Vector3.up, out RaycastHit _aheadCheck, Mathf.Infinity, LayerMask.GetMask("PlayerObject"));
         if (_spherecast)
         {
             return;
@@ -430,6 +430,7 @@ public class PathfindController : NetworkBehaviour
         if (!_isJumping && !_initJump)
         {
             _initJump = true;
+            _canJump = false;
             airTime = 0;
 
             // Relative force, so the forward part follows the creature's facing; the 0.65 s

@@ -56,7 +56,7 @@ public class RaycastPathFinder : NetworkBehaviour
     private void Awake()
     {
         _rb = GetComponent<Rigidbody>();
-        _rb.isKinematic = !isServer;
+        _rb.isKinematic = !NetworkServer.active;
     }
 
     private void FixedUpdate()
@@ -354,6 +354,7 @@ public class RaycastPathFinder : NetworkBehaviour
         if (_initJump) { return; }
 
         _initJump = true;
+        _canJump = false;
         airTime = 0;
         _rb.AddRelativeForce(0, _force, _forwardForce, ForceMode.Impulse);
 
