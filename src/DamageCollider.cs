@@ -96,23 +96,21 @@ public class DamageCollider : MonoBehaviour
             _passedDefense=_creep._defense;
             _passedEvasion=_creep._evasionChance;
 
-            _hitCreep=_creep;
-
             if(_creep._currentCreepCondition==CreepCondition.Dead||
                     _creep._currentCreepCondition==CreepCondition.Respawning) return;
+            _hitCreep=_creep;
             // Creeps do not damage other creeps.
             if(_isParentCreep) return;
         }
 
         if(other.gameObject.TryGetComponent(out ITakeDamage _damageable)) {
            
-          CalculateDamage(_passedLevel,_passedDefense,_passedEvasion);
-          Apply_Damage(_damageable,_damage,_combatElement);
+          Apply_Damage(_damageable,CalculateDamage(_passedLevel,_passedDefense,_passedEvasion),_combatElement);
             
         }
     }
 
-    void CalculateDamage(int _passedLevel, int _passedDefense,float _passedEvasion) {
+    int CalculateDamage(int _passedLevel, int _passedDefense,float _passedEvasion) {
        
     int _calculateDamage=1;
     int _passedAttack= _damage;
@@ -169,9 +167,8 @@ public class DamageCollider : MonoBehaviour
             }
             print($"{_setEvadeChance} - chance of evasion / {_passedEvasion} - passed evasion");
         }
-        // Overwrites the serialized damage field, so a later hit starts from this result rather
-        // than the base value.
-        _damage=_calculateDamage;
+        // Returned rather than stored, so the serialized damage stays the base for later hits.
+        return _calculateDamage;
     }
 
     void Apply_Damage(ITakeDamage _damageable, int _damageValue,ScriptableCombatElement _combatElement) {

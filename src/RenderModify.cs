@@ -82,7 +82,7 @@ public class RenderModify : MonoBehaviour
         if (!_RefreshShader) { return; }
         if (_objModel == null) { return; }
 
-        if (_skinnedObjRenders.Length == 0) { return; }
+        if (_skinnedObjRenders.Length == 0 && _objRenders.Length == 0 && _dynamicObjRenders.Count == 0) { return; }
 
 
         foreach (var _objRender in _skinnedObjRenders)
@@ -187,7 +187,7 @@ public class RenderModify : MonoBehaviour
     public void GlowTintShader(Color _color)
     {
         if (_objModel == null) { return; }
-        if (_skinnedObjRenders.Length == 0) { return; }
+        if (_skinnedObjRenders.Length == 0 && _objRenders.Length == 0 && _dynamicObjRenders.Count == 0) { return; }
 
 
         foreach (var _objRender in _skinnedObjRenders)

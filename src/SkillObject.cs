@@ -97,7 +97,12 @@ public class SkillObject : MonoBehaviour
         PlayerTargeting pTargeting;
 
         if (player)
+        {
             pTargeting = player.GetComponent<PlayerTargeting>();
+
+            if (pTargeting._syncSelectedEntity)
+                target = pTargeting._syncSelectedEntity.transform;
+        }
 
         if (alwaysLookAtSyncTarget)
         {
@@ -198,7 +203,7 @@ public class SkillObject : MonoBehaviour
         if (!rb)
             return;
 
-        rb.AddForce(dir * forceVelocity, ForceMode.Impulse);
+        rb.velocity += dir * forceVelocity / rb.mass;
         // Replaces the vertical part of the impulse with a fixed launch speed.
         rb.velocity = new Vector3(rb.velocity.x, upwardsVelocity, rb.velocity.z);
     }
@@ -250,9 +255,9 @@ public class SkillObject : MonoBehaviour
 
         if (!RayGroundCheck())
         {
-            // The force is applied in local space and grows with time in the air. After 0.5 s,
+            // The force is applied in world space and grows with time in the air. After 0.5 s,
             // airTime is 9.25, giving -25.81 × 0.8 × 9.25 ≈ -191.
-            rb.AddRelativeForce(gravity * airTime);
+            rb.AddForce(gravity * airTime);
         }
         else //The object is on the ground
         {
@@ -287,7 +292,7 @@ public class SkillObject : MonoBehaviour
         else
             wallCollide = false;
 
-        if(groundOverlaps.Length > 0)
+        if(groundOverlaps.Length > 0 && !isCollided)
         {
             if (overlapSphere_stopOnGroundCollide)
             {
