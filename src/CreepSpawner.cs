@@ -67,7 +67,7 @@ public class CreepSpawner : NetworkBehaviour {
             if (IsInvoking("Init_SpawnCreep")) {
                 CancelInvoke("Init_SpawnCreep");
             }
-            for (int i = 0; i < _spawnedCreeps.Count; i++) {
+            for (int i = _spawnedCreeps.Count - 1; i >= 0; i--) {
                 NetworkServer.UnSpawn(_spawnedCreeps[i].gameObject);
                 Destroy(_spawnedCreeps[i]._creepModel);
                 Destroy(_spawnedCreeps[i].gameObject);

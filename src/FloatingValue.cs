@@ -66,8 +66,8 @@ public class FloatingValue : MonoBehaviour
         // Adds an offset to the current position each frame rather than orbiting a fixed centre,
         // so the number drifts in a spiral while the speed countdown lasts.
         transform.position = new Vector3(
-            _sineRotationRadius * Mathf.Cos(Time.time * this._sineRotationSpeed) + transform.position.x, 
-            _sineRotationRadius * Mathf.Sin(Time.time * this._sineRotationSpeed) + transform.position.y, 
+            _sineRotationRadius * Mathf.Cos(Time.time * this._sineRotationSpeed) * Time.deltaTime + transform.position.x, 
+            _sineRotationRadius * Mathf.Sin(Time.time * this._sineRotationSpeed) * Time.deltaTime + transform.position.y, 
             transform.position.z);
     }
 }

@@ -23,9 +23,9 @@ public class ItemDropEntity : NetworkBehaviour
         // ** ITEM DROP ** //
         for (int i = 0; i < _scriptItemTable._itemDrops.Length; i++)
         {
-            // Int Random.Range excludes the max, so this gives 0..100; a weight of 100 always
-            // drops and 0 still has a 1-in-101 chance.
-            int _dropChance = Random.Range(0, 101);
+            // Int Random.Range excludes the max, so this gives 1..100; a weight of 100 always
+            // drops and 0 never does.
+            int _dropChance = Random.Range(1, 101);
             if (_dropChance <= _scriptItemTable._itemDrops[i]._dropWeight)
             {
                 // SET THE ITEM NAME EQUAL TO THE TABLE ITEM NAME //
@@ -72,7 +72,7 @@ public class ItemDropEntity : NetworkBehaviour
         int _drop2 = _scriptItemTable._currencyDropCeiling;
         if (_netIDTag)
         {
-            _gameManager.SpawnItemObject(_currency, _netIDTag, _spawnPos, Random.Range(_drop1, _drop2), gameObject.scene);
+            _gameManager.SpawnItemObject(_currency, _netIDTag, _spawnPos, Random.Range(_drop1, _drop2 + 1), gameObject.scene);
         }
         else
         {
