@@ -117,8 +117,7 @@ public class WorldTests : GameTest
         Menu.Init_MultiplayerHost();
         Step(0.1f);
         GameObject go = Object.Instantiate(AtlyssNetworkManager._current._networkObjectLibrary._creepObjects[0]);
-        var creep = go.GetComponent<BasicCreep>();
-        creep._scriptableCreep = GameManager._current._cachedScriptableCreeps[0];
+        go.GetComponent<BasicCreep>()._scriptableCreep = GameManager._current._cachedScriptableCreeps[0];
         NetworkServer.Spawn(go);
         Step(0.5f);
         Assert.Empty(Errors);
