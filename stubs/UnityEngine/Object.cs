@@ -238,11 +238,16 @@ namespace UnityEngine
         public static GameObject Find(string name) => Engine.AllGameObjects.FirstOrDefault(g => g.name == name && g.IsLive && g.activeInHierarchy);
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string type) : base($"The object of type '{type}' has been destroyed but you are still trying to access it.") { }
+    }
+
     public class Component : Object
     {
         internal GameObject _go;
-        public GameObject gameObject => _go;
-        public Transform transform => _go?.transform;
+        public GameObject gameObject => _destroyed ? throw new MissingReferenceException(GetType().Name) : _go;
+        public Transform transform => gameObject?.transform;
         public override string name { get => _go.name; set => _go.name = value; }
         public string tag { get => _go.tag; set => _go.tag = value; }
         public T GetComponent<T>() => _go.GetComponent<T>();
