@@ -138,7 +138,7 @@ public class PlayerInteract : NetworkBehaviour
     void Cmd_InteractWithPortal(NetworkIdentity _playerID, Portal _portal) 
     {
         _pCombat._currentSheathCondition = WeaponSheathCondition.Sheathed;
-        _portal.OnInteract(_playerID);
+        _portal.OnInteract(netIdentity);
     }
 
     /* Request Interaction with ItemObject [CLIENT] */
@@ -147,20 +147,22 @@ public class PlayerInteract : NetworkBehaviour
     {
         ItemObject _item = _itemObjNetdID.GetComponent<ItemObject>();
         PhysicsScene _scene = gameObject.scene.GetPhysicsScene();
-        Collider[] _hitColliders = new Collider[1];
-        _scene.OverlapSphere(_item.transform.position, 3.25f, _hitColliders, LayerMask.GetMask("PlayerObject"), QueryTriggerInteraction.Collide);
+        Collider[] _hitColliders = new Collider[NetworkServer.maxConnections];
+        int _hitCount = _scene.OverlapSphere(_item.transform.position, 3.25f, _hitColliders, LayerMask.GetMask("PlayerObject"), QueryTriggerInteraction.Collide);
 
         if (_hitColliders[0] != null)
         {
-            for (int _h = 0; _h < _hitColliders.Length; _h++)
+            for (int _h = 0; _h < _hitCount; _h++)
             {
-                if (_hitColliders[_h].GetComponent<NetworkIdentity>() == _playerID)
+                // The sender's own identity: the one the client sends is not trusted.
+                if (_hitColliders[_h].GetComponent<NetworkIdentity>() == netIdentity)
                 {
                     if (_item._isPickedUp) { return; }
                     if (!_item._canPickUp) { return; }
 
                     if (_item._currencyDropAmount <= 0)
                     {
+                        _pInventory._grantedPickups.Add(new ItemStruct { _itemName = _item._itemName, _itemQuantity = Mathf.Max(_item._itemQuantity, 1) });
                         Target_PickupRequest(_item);
                     }
                     else
@@ -170,7 +172,7 @@ public class PlayerInteract : NetworkBehaviour
                         GetComponent<ChatBehaviour>().Target_GameLogicMessaage(_message);
                     }
 
-                    _item.OnInteract(_playerID);
+                    _item.OnInteract(netIdentity);
                     break;
                 }
             }

@@ -15,6 +15,9 @@ public partial class PlayerInventory : NetworkBehaviour
 
     private ScriptableItem _foundItem;
 
+    // Pickups the server granted (PlayerInteract); only these are obtained without a price.
+    [HideInInspector] public List<ItemStruct> _grantedPickups = new List<ItemStruct>();
+
     /// <summary>
     /// Called on the Server via Network Handshake, Changes the in-game Currency Value.
     /// </summary>
@@ -55,13 +58,15 @@ public partial class PlayerInventory : NetworkBehaviour
     /// Command that will initiate Handshake to get the Item into the Players Inventory.
     /// </summary>
     /// <param name="_itemStruct"></param>
-    /// <param name="_price"></param>
+    /// <param name="_price">Not trusted: the server prices the item itself.</param>
     [Command]
     public void Cmd_GetItem(ItemStruct _itemStruct, int _price, bool _equipOnObtain)
     {
         int _itemQuantity = _itemStruct._itemQuantity;
         if (_itemQuantity <=0) { _itemQuantity = 1; }
-        if (_price <= 0) { _price = 0; }
+        ScriptableItem _pricedItem = GameManager._current.LocateItem(_itemStruct._itemName);
+        if (_grantedPickups.Remove(new ItemStruct { _itemName = _itemStruct._itemName, _itemQuantity = _itemQuantity }) || !_pricedItem) { _price = 0; }
+        else { _price = _pricedItem._itemValue_purchase * _itemQuantity; }
 
         if (_currentCurrency >= _price)
         {
@@ -145,17 +150,17 @@ public partial class PlayerInventory : NetworkBehaviour
                     _itemQuantity = _itemQuantity,
                     _itemMaxQuantity = 1,
                     _isEquipped = _equipOnObtain,
-                    _attack = _itemStruct._attack,
-                    _defense = _itemStruct._defense,
-                    _rangedAttack = _itemStruct._rangedAttack,
-                    _magicAttack = _itemStruct._magicAttack
+                    _attack = Mathf.Clamp(_itemStruct._attack, foundEquipment._statArrayFloor._attack, foundEquipment._statArrayCeiling._attack),
+                    _defense = Mathf.Clamp(_itemStruct._defense, foundEquipment._statArrayFloor._defense, foundEquipment._statArrayCeiling._defense),
+                    _rangedAttack = Mathf.Clamp(_itemStruct._rangedAttack, foundEquipment._statArrayFloor._rangedAttack, foundEquipment._statArrayCeiling._rangedAttack),
+                    _magicAttack = Mathf.Clamp(_itemStruct._magicAttack, foundEquipment._statArrayFloor._magicAttack, foundEquipment._statArrayCeiling._magicAttack)
                 };
 
                 _syncInventory.Add(newItemStruct);
                 _foundItem = null;
                 return;
             }
-            _syncInventory.Add(_itemStruct);
+            _syncInventory.Add(_currentItem);
             _foundItem = null;
         }
 

@@ -35,6 +35,12 @@ public class CombatTests : GameTest
         return go.GetComponent<StatusEntity>();
     }
 
+    void BuyBow()
+    {
+        player.GetComponent<PlayerInventory>()._currentCurrency = 50;
+        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+    }
+
     static void Click()
     {
         Input.Press(KeyCode.Mouse0);
@@ -105,7 +111,7 @@ public class CombatTests : GameTest
     [Fact]
     public void Ranged_ShotHitsTheCreepAhead_AndRemovingTheBowBringsBackThePunches()
     {
-        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+        BuyBow();
         StatusEntity creep = Creep(Vector3.forward * 10);
         ((ScriptableBasicCreep)creep.GetComponent<BasicCreep>()._scriptableCreep)._chanceToJumpAtTarget = 0; // the shot creep charges but does not hit into the punches
         Press(KeyCode.Z);
@@ -129,7 +135,7 @@ public class CombatTests : GameTest
     [Fact]
     public void LockedOnBow_HitsTheTarget()
     {
-        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+        BuyBow();
         StatusEntity creep = Creep(Vector3.forward * 10);
         Press(KeyCode.Mouse1);
         Press(KeyCode.Z);

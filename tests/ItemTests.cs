@@ -24,7 +24,10 @@ public class ItemTests : GameTest
     void Spawn(string item, int quantity, int currency = 0, NetworkIdentity tag = null) => GameManager._current.SpawnItemObject(
         new ItemStruct { _itemName = item, _itemQuantity = quantity, _itemMaxQuantity = 99, _attack = 2 }, tag, _player.transform.position + Vector3.forward, currency, _player.gameObject.scene);
 
-    void Get(string item, int quantity, int price = 0) { Inv.Cmd_GetItem(new ItemStruct { _itemName = item, _itemQuantity = quantity, _itemMaxQuantity = 99, _attack = 2 }, price, false); Step(0.1f); }
+    /// <summary>Drops the item beside the player and picks it up with the interact key.</summary>
+    void Get(string item, int quantity) { Spawn(item, quantity); Step(2f); Press(KeyCode.F); Step(1f); }
+
+    void Buy(string item) { Inv.Cmd_GetItem(new ItemStruct { _itemName = item, _itemQuantity = 1 }, 0, false); Step(0.1f); }
 
     [Fact]
     public void Pickup_ByTheInteractKey_FillsInventoryAndPurse()
@@ -68,19 +71,23 @@ public class ItemTests : GameTest
     [Fact]
     public void GetItem_StacksUpToTheMax_EquipmentApart_AndAPriceNeedsCurrency()
     {
-        Get("Slime Gel", 98);
+        Buy("Slime Gel");
+        Assert.Contains("Not enough Currency. (REQ: 50)", Log);
+        Inv._currentCurrency = 100;
+        Buy("Slime Gel");
+        Buy("Slime Gel");
+        Assert.Equal(0, Inv._currentCurrency);
+        Assert.Contains("Purchased Slime Gel (+1) for 50 Currency.", Log);
+        Get("Slime Gel", 96);
         Get("Slime Gel", 2);
         Get("Slime Gel", 1);
         Get("Wooden Sword", 1);
         Get("Wooden Sword", 1);
         Assert.Equal(new[] { 99, 2, 1, 1 }, Inv._heldItems.Select(i => i._quantity));
-        Get("Cloth Shirt", 1, 30);
-        Assert.Contains("Not enough Currency. (REQ: 30)", Log);
         Inv._currentCurrency = 50;
-        Get("Cloth Shirt", 1, 30);
-        Assert.Equal(20, Inv._currentCurrency);
-        Assert.Contains("Purchased Cloth Shirt (+1) for 30 Currency.", Log);
-        Assert.Equal(5, Inv._heldItems.Count);
+        Buy("Cloth Shirt");
+        ItemData shirt = Inv._heldItems.Single(i => i._itemName == "Cloth Shirt");
+        Assert.Equal((1, 1), (shirt._attack, shirt._defense)); // within the shirt's stat range
     }
 
     [Fact]
