@@ -129,6 +129,9 @@ public class PlayerClimbing : NetworkBehaviour
     [ClientCallback]
     private void OnTriggerEnter(Collider other)
     {
+        if (!isLocalPlayer) // Only our local player attaches, as in Handle_ClimbControl.
+            return;
+
         // Already climbing, so overlapping a second ladder trigger does not switch _ladderParent.
         if (_isClimbing == true)
             return;
@@ -145,12 +148,16 @@ public class PlayerClimbing : NetworkBehaviour
             // The playback speed is zero so the climb pose is held still until vertical input
             // starts movement.
             _pVisual.Cmd_SetPlaybackSpeed(0);
+            _isMoving = false;
         }
     }
 
     [ClientCallback]
     private void OnTriggerExit(Collider other)
     {
+        if (!isLocalPlayer)
+            return;
+
         // Guards against exiting a ladder trigger while not attached, for example after jumping
         // off, which would otherwise replay the Jump animation.
         if (_isClimbing == false)

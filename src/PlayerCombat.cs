@@ -93,6 +93,13 @@ public class PlayerCombat : NetworkBehaviour
         // or the dereference here throws.
         if (_foundWeaponEquip._scriptableEquip != null)
         {
+            // A swapped weapon drops the projectile of the one before it.
+            if (_rangeWeaponParticleSystem && _equippedWeapon != _foundWeaponEquip._scriptableEquip)
+            {
+                Destroy(_rangeWeaponParticleSystem.gameObject);
+                _rangeWeaponParticleSystem = null;
+            }
+
             _equippedWeapon = (ScriptableWeapon)_foundWeaponEquip._scriptableEquip; // Scriptable Object casting to its derived type!
 
             // Update weapon data!
@@ -103,8 +110,8 @@ public class PlayerCombat : NetworkBehaviour
             _scriptableWeaponType = _equippedWeapon.weaponType;
             _meleeHitBox.transform.localScale = _scriptableWeaponType._hitboxScale;
 
-            // The projectile object is created only once, on the first frame a ranged weapon is
-            // seen, and is reused afterwards.
+            // The projectile object is created on the first frame a ranged weapon is seen, and is
+            // reused until the weapon changes.
             if (_rangeWeaponParticleSystem == null && _equippedWeapon.weaponType._combatType == WeaponCombatType.Ranged)
             {
                 GameObject _bullet = Instantiate(_equippedWeapon._rangedProjectile.gameObject);

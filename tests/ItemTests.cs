@@ -158,11 +158,14 @@ public class ItemTests : GameTest
         Step(0.4f);
         Assert.Equal("Wooden Bow", Slot("Weapon")._heldItem._itemName);
         Assert.False(Inv._heldItems[0]._isEquipped);
+        Tab._equipCell.PromptCmd_EquipItem(0);
+        Step(0.4f);
+        Assert.Empty(_player.GetComponent<PlayerCombat>()._rangeWeaponBulletPos.GetComponentsInChildren<ParticleSystem>()); // the bow's arrow went with it
         Tab._equipCell.PromptCmd_EquipItem(2);
         Step(0.4f);
         Assert.Contains("Cannot equip, not high enough level. (REQ LVL: 2)", Log);
         Assert.Null(Slot("Shield")._scriptableEquip);
-        Inv.Cmd_DropItem(1, 0);
+        Inv.Cmd_DropItem(0, 0);
         Step(0.1f);
         Assert.Null(Slot("Weapon")._heldItem);
         Assert.Equal(2, Tab._equipCell._listDataEntries.Count);

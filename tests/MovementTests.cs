@@ -144,16 +144,25 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void Ladder_IsClimbed_AndJumpedOff()
+    public void Ladder_IsClimbed_JumpedOff_AndClimbedAgain()
     {
         Hold(KeyCode.A, 0.5f);
         Assert.True(Climb._isClimbing);
         Assert.Equal(-9f, P.transform.position.x, 0);
-        Hold(KeyCode.W, 0.5f);
+        Input.Press(KeyCode.W);
+        Step(0.5f);
         Assert.True(P.transform.position.y > 5f);
-        Press(KeyCode.Space);
+        Input.Press(KeyCode.Space); // jumps off while still climbing up
+        Engine.Step(Frame);
+        Input.Release(KeyCode.W);
+        Input.Release(KeyCode.Space);
         Assert.False(Climb._isClimbing);
         Assert.True(Move._isJumping);
+        Step(2f);
+        Hold(KeyCode.LeftArrow, 0.75f);
+        Hold(KeyCode.W, 0.5f);
+        Assert.True(Climb._isClimbing);
+        Assert.Equal(1f, P.GetComponent<PlayerVisual>()._visualAnimator.speed);
         Assert.Empty(Errors);
     }
 
