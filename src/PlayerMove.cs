@@ -63,6 +63,7 @@ public class PlayerMove : NetworkBehaviour
     private AnimationCurve jumpFallOff;
     public bool _isJumping = false;
     private bool initJumpPress = false;
+    private Coroutine _jumpEvent;
 
     [Header("Dash Dodge")]
     [SerializeField]
@@ -480,7 +481,7 @@ public class PlayerMove : NetworkBehaviour
             if(_isJumping)
             {
                 // in the event of landing on the ground early before the end of the jump -> reset gravity settings since they will be overriden again
-                StopCoroutine("JumpEvent");
+                StopCoroutine(_jumpEvent); // started from an IEnumerator, so it is stopped by its handle, not its name
                 Reset_PlayerControllerParams();
             }
             return true;
@@ -573,7 +574,7 @@ public class PlayerMove : NetworkBehaviour
         {
             Invoke("JumpPress", 0.65f);
         }
-        StartCoroutine(JumpEvent(_force, _forwardForce));
+        _jumpEvent = StartCoroutine(JumpEvent(_force, _forwardForce));
         _isJumping = true; // induces animation trigger with parameter
 
     }
@@ -613,7 +614,7 @@ public class PlayerMove : NetworkBehaviour
             // Any one of these ends the rising phase early. Checking RayGroundCheck here returns
             // false for the first 0.65 seconds because initJumpPress is still set, so a jump
             // cannot end on the frame it leaves the ground.
-            if (_playerController.collisionFlags == CollisionFlags.Above || _movementLockType == MovementLockType.Hard_lock || RayGroundCheck()
+            if ((_playerController.collisionFlags & CollisionFlags.Above) != 0 || _movementLockType == MovementLockType.Hard_lock || RayGroundCheck()
             || _pClimb._isClimbing || _mainPlayer._bufferingStatus) // hit above head -> isGrounded fails and other effects
             {
                 Reset_PlayerControllerParams();
@@ -673,7 +674,7 @@ public class PlayerMove : NetworkBehaviour
         if (_isDashing)
         {
             // get dash direction and keep until dash timer is reached
-            _playerController.Move(_worldSpaceInput * dashSpeed);
+            _playerController.Move(_dashDir * dashSpeed);
         }
             
         // dash input

@@ -95,14 +95,17 @@ public class MovementTests : GameTest
     }
 
     [Fact]
-    public void Dash_NeedsADirection_AndWaitsForItsCooldown()
+    public void Dash_NeedsADirection_KeepsIt_AndWaitsForItsCooldown()
     {
         Press(KeyCode.LeftShift);
         Assert.Equal(new Vector3(0, 1, 0), P.transform.position);
         Input.Press(KeyCode.D);
         Press(KeyCode.LeftShift);
+        Input.Release(KeyCode.D);
         Step(0.5f);
         float afterDash = P.transform.position.x;
+        Assert.InRange(afterDash, 13f, 15f); // the dash keeps its direction once the key is let go
+        Input.Press(KeyCode.D);
         Press(KeyCode.LeftShift);
         Step(0.1f);
         Assert.True(P.transform.position.x - afterDash < 5f);
