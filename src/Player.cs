@@ -121,7 +121,8 @@ public class Player : NetworkBehaviour, ITakeDamage
     {
         base.OnStopLocalPlayer();
 
-        // Focus loss sets _checkQuit, and after that profile data is not saved on stop.
+        // Focus loss sets _checkQuit until focus comes back; while it is set, profile data is not
+        // saved on stop.
         if (!_checkQuit)
         {
             ProfileDataManager._current.Save_ProfileData();
@@ -131,7 +132,7 @@ public class Player : NetworkBehaviour, ITakeDamage
     bool _checkQuit = false;
     void OnApplicationFocus(bool focus)
     {
-        if (focus == false) _checkQuit = true;
+        _checkQuit = !focus;
     }
 
     #endregion

@@ -89,6 +89,9 @@ public class PlayerCasting : NetworkBehaviour
 
     public void Handle_AbilityControl()
     {
+        // Only the local player reads the action-bar keys; other players' copies cast from their own client.
+        if (!isLocalPlayer) return;
+
         if (_player._currentGameCondition != GameCondition.In_Game) return;
 
         if (selectingSlot) return;

@@ -28,6 +28,7 @@ public class PlayerGroundConstraint : NetworkBehaviour
     {
         base.OnStartAuthority();
         _constraintSource.sourceTransform = _constraintVirtualPosition;
+        _constraintSource.weight = 1f;
         _parentConstraint.AddSource(_constraintSource);
     }
     #endregion
@@ -66,6 +67,8 @@ public class PlayerGroundConstraint : NetworkBehaviour
         {
             GameObject _newObj = new GameObject($"_newVirtualPositioner");
             _constraintVirtualPosition = _newObj.transform;
+            _constraintSource.sourceTransform = _constraintVirtualPosition;
+            _parentConstraint.SetSource(0, _constraintSource);
             _parentConstraint.constraintActive = false;
         }
 

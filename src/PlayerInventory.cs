@@ -30,6 +30,7 @@ public partial class PlayerInventory : NetworkBehaviour
             if (_currentCurrency < GameManager._current._statLogics._maxCurrency)
             {
                 var newBalance = _currentCurrency + value;
+                if (newBalance > GameManager._current._statLogics._maxCurrency) { newBalance = GameManager._current._statLogics._maxCurrency; }
                 _currentCurrency = newBalance;
             }
         }

@@ -366,13 +366,13 @@ public class PlayerRaceModel : MonoBehaviour
         _setEarRenderer.material.SetFloat(_CONTRAST, _baseBodyMesh.material.GetFloat(_CONTRAST));
         _setEarRenderer.material.SetFloat(_SATURATION, _baseBodyMesh.material.GetFloat(_SATURATION));
         
-        // Hair gets the skin colour values here, not _setHairStyleColorProfile.
+        // Hair gets its own colour profile, _setHairStyleColorProfile.
         MeshRenderer _setHairRenderer = _hairStyles[_setHairIndex];
 
-        _setHairRenderer.material.SetFloat(_HUE, _baseBodyMesh.material.GetFloat(_HUE));
-        _setHairRenderer.material.SetFloat(_BRIGHTNESS, _baseBodyMesh.material.GetFloat(_BRIGHTNESS));
-        _setHairRenderer.material.SetFloat(_CONTRAST, _baseBodyMesh.material.GetFloat(_CONTRAST));
-        _setHairRenderer.material.SetFloat(_SATURATION, _baseBodyMesh.material.GetFloat(_SATURATION));
+        _setHairRenderer.material.SetFloat(_HUE, _setHairStyleColorProfile._hue);
+        _setHairRenderer.material.SetFloat(_BRIGHTNESS, _setHairStyleColorProfile._brightness);
+        _setHairRenderer.material.SetFloat(_CONTRAST, _setHairStyleColorProfile._contrast);
+        _setHairRenderer.material.SetFloat(_SATURATION, _setHairStyleColorProfile._saturation);
 
         for (int i = 0; i < _hairStyles.Length; i++)
         {
@@ -383,6 +383,18 @@ public class PlayerRaceModel : MonoBehaviour
             else
             {
                 _hairStyles[i].gameObject.SetActive(true);
+            }
+        }
+
+        for (int i = 0; i < _tailDisplays.Length; i++)
+        {
+            if (i != _setTailIndex)
+            {
+                _tailDisplays[i].gameObject.SetActive(false);
+            }
+            else
+            {
+                _tailDisplays[i].gameObject.SetActive(true);
             }
         }
 

@@ -40,7 +40,8 @@ public partial class PlayerStats : NetworkBehaviour
 	}
 	void OnExperienceChange(Int32 oldValue, Int32 newValue)
 	{
-		if(isLocalPlayer)
+		// A level-up takes max exp off, so only a rise shows as a gain.
+		if(isLocalPlayer && newValue > oldValue)
 			GameManager._current.Spawn_FloatingText
 			(string.Format("+{0} EXP",newValue - oldValue),
 			this.transform.position + Vector3.down * 1.850f,3,2.85f);

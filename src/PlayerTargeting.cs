@@ -422,10 +422,11 @@ public class PlayerTargeting : NetworkBehaviour
         Quaternion cameralookDir =
         Quaternion.LookRotation(targetPos - camFunc._mainCamera.transform.position);
 
-        // This clamps the quaternion's x component, not an angle in degrees; with the ±35.5/50.5
-        // limits it can never bind since components lie within -1..1.
-        cameralookDir.x = Mathf.Clamp(cameralookDir.x,
+        // The pitch is clamped in degrees (-180..180) between the low and high limits.
+        Vector3 _lookAngles = cameralookDir.eulerAngles;
+        _lookAngles.x = Mathf.Clamp(_lookAngles.x > 180f ? _lookAngles.x - 360f : _lookAngles.x,
         _clampCameraTargeting_low, _clampCameraTargeting_high);
+        cameralookDir = Quaternion.Euler(_lookAngles);
 
         camFunc.transform.rotation = Quaternion.Lerp(
             camFunc.transform.rotation, cameralookDir,

@@ -95,9 +95,9 @@ public class PlayerVisual : NetworkBehaviour
             RenderPlayerModel (false);
         }
 
-        // Equipment meshes are only for viewing, so a dedicated server skips them. If no race was
-        // found, _playerRaceModel is still null here.
-        if (!isClient) { yield break; }
+        // Equipment meshes are only for viewing, so a dedicated server skips them, as does a
+        // player whose race was not found and so has no model.
+        if (!isClient || !_playerRaceModel) { yield break; }
 
         foreach (EquipData _eq in GetComponent <PlayerEquipment> ()._equips){
             if (_eq._scriptableEquip != null)

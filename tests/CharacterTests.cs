@@ -93,6 +93,7 @@ public class CharacterTests : GameTest
         PlayerRaceModel model = player.GetComponent<PlayerVisual>()._raceModelObject.GetComponent<PlayerRaceModel>();
         Assert.Equal(0.6f, model._baseBodyMesh.GetBlendShapeWeight(2));
         Assert.Equal(0.25f, model._baseArmMesh.GetBlendShapeWeight(0));
+        Assert.Equal(model._setHairStyleColorProfile._hue, model._hairStyles[0].material.GetFloat(Shader.PropertyToID("_Hue"))); // not the skin's
         Assert.Empty(Errors);
     }
 
@@ -120,6 +121,7 @@ public class CharacterTests : GameTest
         PlayerRaceModel model = Enter().GetComponent<PlayerVisual>()._raceModelObject.GetComponent<PlayerRaceModel>();
         Assert.True(model._baseBoobMesh.enabled);
         Assert.Equal((1, 1), (model._SetEarIndex, model._SetTailIndex));
+        Assert.Equal(new[] { false, true }, model._tailDisplays.Select(t => t.activeSelf));
     }
 
     [Fact]

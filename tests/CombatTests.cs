@@ -243,6 +243,20 @@ public class CombatTests : GameTest
     }
 
     [Fact]
+    public void ActionKey_LeavesAnotherPlayersCopyAlone()
+    {
+        GameObject other = Object.Instantiate(AtlyssNetworkManager._current.playerPrefab);
+        SceneManager.MoveGameObjectToScene(other, player.gameObject.scene);
+        NetworkServer.Spawn(other);
+        other.GetComponent<Player>()._currentGameCondition = GameCondition.In_Game;
+        Step(0.1f);
+        Press(KeyCode.Alpha1);
+        Assert.Equal(40, Me._currentMana);
+        Assert.False(other.GetComponent<PlayerCasting>().isCasting);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void Cast_NeedsTheMana_AndMoreHealthThanItsCost()
     {
         ScriptableSkill mend = player.GetComponent<PlayerCasting>()._skillLoadout[0];

@@ -121,6 +121,7 @@ namespace UnityEngine.Animations
         static ParentConstraint() { Engine.AfterUpdate += () => { foreach (var c in Object.FindObjectsOfType<ParentConstraint>()) c.Apply(); }; }
 
         public int AddSource(ConstraintSource s) { _sources.Add(s); return _sources.Count - 1; }
+        public void SetSource(int index, ConstraintSource s) => _sources[index] = s;
         public bool constraintActive
         {
             get => _active;
