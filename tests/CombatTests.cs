@@ -35,6 +35,12 @@ public class CombatTests : GameTest
         return go.GetComponent<StatusEntity>();
     }
 
+    void BuyBow()
+    {
+        player.GetComponent<PlayerInventory>()._currentCurrency = 50;
+        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+    }
+
     static void Click()
     {
         Input.Press(KeyCode.Mouse0);
@@ -118,7 +124,7 @@ public class CombatTests : GameTest
     [Fact]
     public void Ranged_ShotHitsTheCreepAhead_AndRemovingTheBowBringsBackThePunches()
     {
-        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+        BuyBow();
         StatusEntity creep = Creep(Vector3.forward * 10);
         ((ScriptableBasicCreep)creep.GetComponent<BasicCreep>()._scriptableCreep)._chanceToJumpAtTarget = 0; // the shot creep charges but does not hit into the punches
         Press(KeyCode.Z);
@@ -142,7 +148,7 @@ public class CombatTests : GameTest
     [Fact]
     public void LockedOnBow_HitsTheTarget()
     {
-        player.GetComponent<PlayerInventory>().Cmd_GetItem(new ItemStruct { _itemName = "Wooden Bow", _itemQuantity = 1 }, 0, true);
+        BuyBow();
         StatusEntity creep = Creep(Vector3.forward * 10);
         Press(KeyCode.Mouse1);
         Press(KeyCode.Z);
@@ -246,6 +252,20 @@ public class CombatTests : GameTest
         Step(1f);
         Press(KeyCode.Alpha6);
         Assert.Equal("No Skill", Prompt);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ActionKey_LeavesAnotherPlayersCopyAlone()
+    {
+        GameObject other = Object.Instantiate(AtlyssNetworkManager._current.playerPrefab);
+        SceneManager.MoveGameObjectToScene(other, player.gameObject.scene);
+        NetworkServer.Spawn(other);
+        other.GetComponent<Player>()._currentGameCondition = GameCondition.In_Game;
+        Step(0.1f);
+        Press(KeyCode.Alpha1);
+        Assert.Equal(40, Me._currentMana);
+        Assert.False(other.GetComponent<PlayerCasting>().isCasting);
         Assert.Empty(Errors);
     }
 
