@@ -107,8 +107,7 @@ public class PlayerMove : NetworkBehaviour
     public override void OnStartLocalPlayer()
     {
         base.OnStartLocalPlayer();
-        var player = GetComponent<Player>();
-        _mainPlayer = player;
+        _mainPlayer = GetComponent<Player>();
     }
 
     public override void OnStartAuthority()
