@@ -646,18 +646,18 @@ public class PlayerRaceModel : MonoBehaviour
         if(GetComponentInParent<PlayerCombat>())
         {    
             PlayerCombat _playerCombat = GetComponentInParent<PlayerCombat>();
-            PlayerVisual _modelAnimManager = GetComponentInParent<PlayerVisual>();
+            PlayerVisual _playerVisual = GetComponentInParent<PlayerVisual>();
 
             if(_playerCombat._currentSheathCondition == WeaponSheathCondition.Sheathed)
             {
                 // A null clip name becomes the empty string, so the crossfade call still gets a
                 // string.
-                _modelAnimManager.Local_CrossFadeAnim(_scriptWeapon.weaponType._weaponTypeUnsheatheClipHandle != null ? _scriptWeapon.weaponType._weaponTypeUnsheatheClipHandle : "", 0, 2);
+                _playerVisual.Local_CrossFadeAnim(_scriptWeapon.weaponType._weaponTypeUnsheatheClipHandle != null ? _scriptWeapon.weaponType._weaponTypeUnsheatheClipHandle : "", 0, 2);
             }
 
             if(_playerCombat._currentSheathCondition == WeaponSheathCondition.Unsheathed)
             {
-                _modelAnimManager.Local_CrossFadeAnim(_scriptWeapon.weaponType._weaponTypeSheatheClipHandle != null ? _scriptWeapon.weaponType._weaponTypeSheatheClipHandle : "", 0, 2);
+                _playerVisual.Local_CrossFadeAnim(_scriptWeapon.weaponType._weaponTypeSheatheClipHandle != null ? _scriptWeapon.weaponType._weaponTypeSheatheClipHandle : "", 0, 2);
             }
         }
         else
