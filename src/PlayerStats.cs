@@ -154,7 +154,6 @@ public partial class PlayerStats : NetworkBehaviour
 		if(_currentLevel >= GameManager._current._statLogics._maxMainLevel) return;		
 		int		newExpGain			= _expGain;
 		int		newPassedLevel		= _passedLevel;
-		Player 	curPlayer			= this.GetComponent<Player>();		
 		string 	logMessage 			= string.Empty;
 
 		// Calculations Penalty
@@ -300,7 +299,6 @@ public partial class PlayerStats : NetworkBehaviour
 	{
 		// Without a profile manager nothing is written to the character file.
 		if(!ProfileDataManager._current) return;
-		Player curPlayer = Player._mainPlayer;
 		_playerStatsProfile._currentLevel 			= _currentLevel;
 		_playerStatsProfile._currentExp 			= _currentExp;
 		_playerStatsProfile._baseClassID 			= _currentBaseClassID;
@@ -360,7 +358,7 @@ public partial class PlayerStats : NetworkBehaviour
 		float penaltyModifer = 0.3f;
 		// Gain is scaled by 1 - 0.3 per level below the player: at 3 levels below, 1 - 0.9 = 0.1,
 		// so 100 exp becomes 10; from 4 levels below the factor turns negative.
-		float penaltyResult = (float) 1 + ((float)(_passedLevel - _currentLevel) * (float)(penaltyModifer));
+		float penaltyResult = 1 + ((_passedLevel - _currentLevel) * penaltyModifer);
 		int expResult = (int)(_expGain * penaltyResult);
 		// Five or more levels below always gives zero, whatever the factor produced.
 		if(levelDiff >= 5) 	expResult = 0; // Nullify as enemy is too far from level.
