@@ -131,12 +131,12 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
         int calcMAX_HP = Mathf.FloorToInt(GameManager._current._statLogics._baseMaxHealth * maxHP_Mod);
         int NoMod_HP = (calcMAX_HP + 15);
         // With a multiplier of 1.15 and 121 + 15 = 136, this gives (int)(156.4 / 1.35) + 5 = 120.
-        int RawHealthMod = (int) ((float) (_scriptableCreep._healthMultiplier * NoMod_HP) / 1.35f) + 5;
+        int RawHealthMod = (int) ((_scriptableCreep._healthMultiplier * NoMod_HP) / 1.35f) + 5;
 
         _MaxHealth = RawHealthMod;
 
         // Mana grows linearly with level, so a level 0 creep gets 5.
-        int RawManaMod = (int) ((float) (_scriptableCreep._manaMultiplier * _creepLevel) / 1.35f) + 5;
+        int RawManaMod = (int) ((_scriptableCreep._manaMultiplier * _creepLevel) / 1.35f) + 5;
         _MaxMana = RawManaMod;
 
         if (isServer) {
@@ -145,10 +145,10 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
             _statusEntity._currentMana = _maxMana;
         }
 
-        _attack = (int) ((float) (_scriptableCreep._attackMultiplier * _creepLevel) / 1.35f) + 1;
+        _attack = (int) ((_scriptableCreep._attackMultiplier * _creepLevel) / 1.35f) + 1;
         // Defense divides by 1.65 where the other stats use 1.35, so it grows more slowly per
         // level.
-        _defense = (int) ((float) (_scriptableCreep._defenseMultiplier * _creepLevel) / 1.65) + 1;
+        _defense = (int) ((_scriptableCreep._defenseMultiplier * _creepLevel) / 1.65) + 1;
         _evasionChance = (0.1f * _scriptableCreep._evasionChanceMultiplier);
 
         // hierarchy / href
@@ -445,8 +445,7 @@ public abstract class Creep : NetworkBehaviour, ITakeDamage {
                     Mathf.Pow(_currentGameLogics._mainLevel_GrowthModifier, _creepLevel);
                 int calculatedExperience_ToNext =
                     Mathf.FloorToInt(_currentGameLogics._mainLevel_BaseExperience * _currentLevel_Growth_Modifier);
-                int baseGain = calculatedExperience_ToNext;
-                _expGainDisp = baseGain;
+                _expGainDisp = calculatedExperience_ToNext;
 
                 float gainPercentage = _currentExperienceGain._experienceGainPercentage / 100.0f;
                 // E.g. 200 base experience at a 50 percent entry gives 100, then the creep's
