@@ -42,44 +42,42 @@ public class ScriptableSkill : ScriptableObject
     /// <summary>
     /// Init_AbilityInput is for player states. 
     /// </summary>
-    public void Init_AbilityInput(StatusEntity obj)
+    public void Init_AbilityInput(StatusEntity _caster)
     {
-        if (!obj.isServer)
+        if (!_caster.isServer)
             return;
 
-        if (obj._currentMana < manaCost)
+        if (_caster._currentMana < manaCost)
             return;
 
         // Health must stay strictly above the cost, so a cast can never bring health to zero. For
         // example, 10 health with a cost of 10 is rejected.
-        if (obj._currentHealth <= healthCost)
+        if (_caster._currentHealth <= healthCost)
             return;
 
-        if (obj.GetComponent<Player>())
+        if (_caster.GetComponent<Player>())
         {
-            if (!obj.GetComponent<PlayerTargeting>()._syncSelectedEntity && requireTarget)
+            if (!_caster.GetComponent<PlayerTargeting>()._syncSelectedEntity && requireTarget)
                 return;
 
-            obj.GetComponent<PlayerCasting>().Cast_Ability(this);
+            _caster.GetComponent<PlayerCasting>().Cast_Ability(this);
         }
     }
 
-    public void Init_Ability(StatusEntity obj)
+    public void Init_Ability(StatusEntity _caster)
     {
-        if (!obj.isServer)
+        if (!_caster.isServer)
             return;
 
-        Player _player = obj.GetComponent<Player>();
-
-        if (obj._currentMana < manaCost)
+        if (_caster._currentMana < manaCost)
             return;
 
-        if (obj._currentHealth <= healthCost)
+        if (_caster._currentHealth <= healthCost)
             return;
 
-        if (obj.GetComponent<Player>())
+        if (_caster.GetComponent<Player>())
         {
-            if (!obj.GetComponent<PlayerTargeting>()._syncSelectedEntity && requireTarget)
+            if (!_caster.GetComponent<PlayerTargeting>()._syncSelectedEntity && requireTarget)
                 return;
         }
 
@@ -88,8 +86,8 @@ public class ScriptableSkill : ScriptableObject
         if (!_conditionOutput)
             return;
 
-        obj._currentMana = obj._currentMana - manaCost;
-        obj._currentHealth = obj._currentHealth - healthCost;
-        obj._syncConditions.Add(_conditionOutput._conditionName);
+        _caster._currentMana = _caster._currentMana - manaCost;
+        _caster._currentHealth = _caster._currentHealth - healthCost;
+        _caster._syncConditions.Add(_conditionOutput._conditionName);
     }
 }
