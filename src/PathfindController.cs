@@ -72,8 +72,6 @@ public class PathfindController : NetworkBehaviour
 
     void FixedUpdate()
     {
-        PhysicsScene _physicsScene = gameObject.scene.GetPhysicsScene();
-
         Handle_FollowPathing();
         Handle_Gravity();
     }
@@ -334,7 +332,7 @@ public class PathfindController : NetworkBehaviour
             // Ground found just ahead of a raised probe point means a step or ledge, so the
             // creature hops up it.
             if (_physScene.SphereCast(_rayCaster_ledgeCheck.position, 0.45f, Vector3.down,
-                    out RaycastHit _textport, 1.25f, LayerMask.GetMask("Ground")))
+                    out RaycastHit _ledgeStepCheck, 1.25f, LayerMask.GetMask("Ground")))
             {
                 Init_Jump(_ledgeJumpForce, _ledgeJumpForwardForce);
             }
