@@ -68,11 +68,11 @@ public class ItemDropEntity : NetworkBehaviour
         }
 
         // ** CURRENCY DROP ** //
-        int _drop1 = _scriptItemTable._currencyDropFloor;
-        int _drop2 = _scriptItemTable._currencyDropCeiling;
+        int _currencyFloor = _scriptItemTable._currencyDropFloor;
+        int _currencyCeiling = _scriptItemTable._currencyDropCeiling;
         if (_netIDTag)
         {
-            _gameManager.SpawnItemObject(_currency, _netIDTag, _spawnPos, Random.Range(_drop1, _drop2 + 1), gameObject.scene);
+            _gameManager.SpawnItemObject(_currency, _netIDTag, _spawnPos, Random.Range(_currencyFloor, _currencyCeiling + 1), gameObject.scene);
         }
         else
         {
