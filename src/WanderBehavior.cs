@@ -68,14 +68,14 @@ public class WanderBehavior : NetworkBehaviour
     {
         if (!NetworkServer.active) return;
 
-        Vector3 _newTransform =
+        Vector3 _newPosition =
             RandomNavSphere(transform.position, _wanderingRadius, LayerMask.GetMask("Default", "Ground"));
         
         _pathFindCtrl._target = _wanderPositionTarget;
         // Unparented so the target does not move with the creep it guides; OnDestroy then removes
         // it explicitly.
         _wanderPositionTarget.transform.SetParent(null);
-        _wanderPositionTarget.position = _newTransform;
+        _wanderPositionTarget.position = _newPosition;
     }
 
     [ServerCallback]
