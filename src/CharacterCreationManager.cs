@@ -309,6 +309,6 @@ public class CharacterCreationManager : MonoBehaviour
         ClearCharacterNameInputField();
 
         //*Back to main menu
-        MainMenuManager._current.Set_MenuCondition(1);
+        MainMenuManager._current.Set_MenuCondition((int)MainMenuCondition.CharacterSelect);
     }
 }

@@ -141,7 +141,7 @@ public class CharacterSelectManager : MonoBehaviour
             // file and enters the game.
             if(Input.GetKeyDown(InputControlManager.current.jump)) {
                 if(ProfileDataManager._current._characterFile._isEmptySlot) {
-                    _mainMenuManager.Set_MenuCondition(2);
+                    _mainMenuManager.Set_MenuCondition((int)MainMenuCondition.CharacterCreation);
                 } else {
                     Send_CharacterFile();
                 }
@@ -302,7 +302,7 @@ public class CharacterSelectManager : MonoBehaviour
             yield break;
         }
 
-        _mainMenuManager.Set_MenuCondition(4);
+        _mainMenuManager.Set_MenuCondition((int)MainMenuCondition.In_Game);
 
        //send character data to server
         AtlyssNetworkManager._current._profileDataSender.Client_SendCharacterFileData(NetworkClient.connection);
@@ -338,6 +338,6 @@ public class CharacterSelectManager : MonoBehaviour
             AtlyssNetworkManager._current.StopHost();
         }
         NetworkClient.Disconnect();
-        _mainMenuManager.Set_MenuCondition(0);
+        _mainMenuManager.Set_MenuCondition((int)MainMenuCondition.MainMenu);
     }
 }

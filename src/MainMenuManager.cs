@@ -55,7 +55,7 @@ public class MainMenuManager : MonoBehaviour
 
     void Start()
     {
-        Set_MenuCondition(0);
+        Set_MenuCondition((int)MainMenuCondition.MainMenu);
     }
 
     void Update() {
@@ -112,7 +112,7 @@ public class MainMenuManager : MonoBehaviour
         _mainMenuCondition=MainMenuCondition.MainMenu;
         // The slot index goes back to the first slot before returning to the main menu.
         ProfileDataManager._current._SelectedFileIndex=0;
-        Set_MenuCondition(0);
+        Set_MenuCondition((int)MainMenuCondition.MainMenu);
     }
 
       public void Init_SingleplayerHost() {
@@ -123,7 +123,7 @@ public class MainMenuManager : MonoBehaviour
         AtlyssNetworkManager._current._inSoloMode=true;
         AtlyssNetworkManager._current._inServerMode=false;  
        AtlyssNetworkManager._current.StartHost();
-       Set_MenuCondition(1);
+       Set_MenuCondition((int)MainMenuCondition.CharacterSelect);
    }
     public void Init_MultiplayerHost() {
          if(NetworkServer.active) return;
@@ -131,7 +131,7 @@ public class MainMenuManager : MonoBehaviour
         AtlyssNetworkManager._current._inSoloMode=false;  
         AtlyssNetworkManager._current._inServerMode=false;         
         AtlyssNetworkManager._current.StartHost();
-         Set_MenuCondition(1);
+         Set_MenuCondition((int)MainMenuCondition.CharacterSelect);
     }
    public void Init_MultiplayerServer() {
        if(NetworkServer.active) return;
@@ -139,7 +139,7 @@ public class MainMenuManager : MonoBehaviour
         AtlyssNetworkManager._current._inSoloMode=false; 
         AtlyssNetworkManager._current._inServerMode=true; 
        AtlyssNetworkManager._current.StartServer();
-        Set_MenuCondition(3);
+        Set_MenuCondition((int)MainMenuCondition.ServerMenu);
 
    }
 
@@ -168,10 +168,10 @@ public class MainMenuManager : MonoBehaviour
         }
 
          if(NetworkClient.isConnected) {
-            Set_MenuCondition(1);
+            Set_MenuCondition((int)MainMenuCondition.CharacterSelect);
          } else {
             Debug.Log("Fail");
-            Set_MenuCondition(0);
+            Set_MenuCondition((int)MainMenuCondition.MainMenu);
          }
    }
 }
