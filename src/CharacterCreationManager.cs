@@ -89,9 +89,9 @@ public class CharacterCreationManager : MonoBehaviour
         _characterNameInputField.text = _race._raceDefaultNames[Random.Range(0, _race._raceDefaultNames.Length)];
     }
     //Race Selection & Customization
-    public void SelectRace(int _i)
+    public void SelectRace(int _raceIndex)
     {
-        _currentRaceSelected = _i;
+        _currentRaceSelected = _raceIndex;
         foreach (PlayerRaceModel _race in _raceDisplayModels)
             _race.gameObject.SetActive(false);
 
@@ -113,9 +113,9 @@ public class CharacterCreationManager : MonoBehaviour
     }
 
     //Set Selected Customization Tab
-    public void SelectCustomizationTab(int _i)
+    public void SelectCustomizationTab(int _tabIndex)
     {
-        _currentCustomizationTab = _i;
+        _currentCustomizationTab = _tabIndex;
     }
 
     //Randomize Sliders

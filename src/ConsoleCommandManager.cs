@@ -28,7 +28,6 @@ public class ConsoleCommandManager : MonoBehaviour
     public void Init_ConsoleCommand(string _name, string _output)
     {
         int _target = -1;
-        Int32.TryParse(_output, out _target);
         if (!Int32.TryParse(_output, out _target))
             _target = -1;
 
@@ -143,8 +142,8 @@ public class ConsoleCommandManager : MonoBehaviour
 
                 for (int i = 0; i < _hostConsole._instanceListEntries.Count; i++) 
                 {
-                    string clientsMsg = _hostConsole._instanceListEntries[i]._dataNameText.text; 
-                    _hostConsole.New_LogMessage($"{clientsMsg}");
+                    string instanceMsg = _hostConsole._instanceListEntries[i]._dataNameText.text; 
+                    _hostConsole.New_LogMessage($"{instanceMsg}");
                 }
             }
             else _hostConsole.New_LogMessage("There are no loaded map instances."); 

@@ -152,7 +152,7 @@ public class HostConsole : MonoBehaviour
     }
     public void New_LogMessage(string _message)
     {
-        bool _scrollYPos = _consoleLogContent.verticalScrollbar.value <= 0.15f; 
+        bool _wasScrolledToBottom = _consoleLogContent.verticalScrollbar.value <= 0.15f; 
 
         string _messageText = $"[{DateTime.Now.Hour}:{DateTime.Now.Minute}] " + _message + "\n"; 
         _consoleTextField.text += _messageText;
@@ -161,7 +161,7 @@ public class HostConsole : MonoBehaviour
         Console.WriteLine("{0}", _messageText); 
         Console.ResetColor(); 
 
-        if (_scrollYPos)
+        if (_wasScrolledToBottom)
         {
             if (base.IsInvoking("ScrollToBottom")) 
                 base.CancelInvoke("ScrollToBottom"); 
@@ -202,17 +202,17 @@ public class HostConsole : MonoBehaviour
         string[] _slashValidation = _message.Split('/', ' '); 
         string[] _cmdValidation = _message.Split(' '); 
 
-        string _slashContact = string.Empty;
-        string _outputField = string.Empty;  
+        string _commandName = string.Empty;
+        string _commandOutput = string.Empty;  
         if (_slashValidation.Length > 1)
-            _slashContact = _slashValidation[1]; 
+            _commandName = _slashValidation[1]; 
         if (_cmdValidation.Length > 1)
-            _outputField = _cmdValidation[1]; 
+            _commandOutput = _cmdValidation[1]; 
 
-        if (_slashContact != string.Empty && _message.StartsWith('/')) 
+        if (_commandName != string.Empty && _message.StartsWith('/')) 
         {
             New_LogMessage(_message); 
-            _cmdManager.Init_ConsoleCommand(_slashContact, _outputField);
+            _cmdManager.Init_ConsoleCommand(_commandName, _commandOutput);
         }
         else 
         {

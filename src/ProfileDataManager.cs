@@ -120,9 +120,9 @@ public class ProfileDataManager : MonoBehaviour
         }
     }
 
-    public void Set_FileIndex(int _i)
+    public void Set_FileIndex(int _fileIndex)
     {
-        _SelectedFileIndex = _i;
+        _SelectedFileIndex = _fileIndex;
         _characterFile = _characterFiles[_selectedFileIndex];
 
         MainMenuManager._current.GetComponent<CharacterSelectManager>().Apply_CharacterSelectDisplay();

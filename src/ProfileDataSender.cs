@@ -35,14 +35,14 @@ public class ProfileDataSender : MonoBehaviour
     }
     void OnSend_CharacterFileData(NetworkConnection _conn) 
     {
-        ProfileDataManager d = ProfileDataManager._current;
+        ProfileDataManager _dataManager = ProfileDataManager._current;
         PlayerProfileDataMessage pMessage = new PlayerProfileDataMessage() 
         {
-            _nickName = d._characterFile._nickName, 
-            _currency = d._characterFile._currency, 
-            _statsProfile = d._characterFile._statsProfile, 
-            _inventoryProfile = d._characterFile._inventoryProfile, 
-            _appearanceProfile = d._characterFile._appearanceProfile
+            _nickName = _dataManager._characterFile._nickName, 
+            _currency = _dataManager._characterFile._currency, 
+            _statsProfile = _dataManager._characterFile._statsProfile, 
+            _inventoryProfile = _dataManager._characterFile._inventoryProfile, 
+            _appearanceProfile = _dataManager._characterFile._appearanceProfile
         };
         _conn.Send(pMessage);  
     }
