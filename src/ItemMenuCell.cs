@@ -44,19 +44,19 @@ public class ItemMenuCell : TabMenuCell
         if (_bufferCommandRequest) return;
 
         // Text that does not parse leaves 0, which the clamp below turns into 1.
-        int.TryParse(_itemCell_quantityDropInputField.text, out int getReturnValue);
+        int.TryParse(_itemCell_quantityDropInputField.text, out int dropQuantity);
 
         if (_pInventory._heldItems[_itemID] != null)
         {
             // Clamped to the held stack; for example 50 typed with 12 held drops 12, and 0 or less
             // drops 1.
-            if (getReturnValue > _pInventory._heldItems[_itemID]._quantity)
-                getReturnValue = _pInventory._heldItems[_itemID]._quantity;
+            if (dropQuantity > _pInventory._heldItems[_itemID]._quantity)
+                dropQuantity = _pInventory._heldItems[_itemID]._quantity;
 
-            if (getReturnValue <= 0)
-                getReturnValue = 1;
+            if (dropQuantity <= 0)
+                dropQuantity = 1;
 
-            _pInventory.Cmd_DropItem(_itemID, getReturnValue);
+            _pInventory.Cmd_DropItem(_itemID, dropQuantity);
         }
 
         // The cooldown starts even if the slot was null and nothing was sent.

@@ -64,16 +64,16 @@ public class StatsMenuCell : TabMenuCell
         _statsCell_defenseCounter.text = $"{pStatStruct._defense}";
 
         // Round evasion and crit chances to one decimal place.
-        float totalDevStats = pStatStruct._evasionChance;
+        float evasionChance = pStatStruct._evasionChance;
         // Rounds to one decimal: 12.345 becomes 123.45, rounds to 123, then 12.3. Multiplying by
         // 0.1 can leave float noise such as 12.300001 in the text.
-        totalDevStats = Mathf.Round(totalDevStats * 10f) * 0.1f;
+        evasionChance = Mathf.Round(evasionChance * 10f) * 0.1f;
 
-        float totalDevCritStats = pStatStruct._critChance;
-        totalDevCritStats = Mathf.Round(totalDevCritStats * 10f) * 0.1f;
+        float critChance = pStatStruct._critChance;
+        critChance = Mathf.Round(critChance * 10f) * 0.1f;
 
-        _statsCell_evasionCounter.text = $"{totalDevStats}%";
-        _statsCell_critCounter.text = $"{totalDevCritStats}%";
+        _statsCell_evasionCounter.text = $"{evasionChance}%";
+        _statsCell_critCounter.text = $"{critChance}%";
     }
 
     #region Stat Attribute List Entry
