@@ -225,9 +225,8 @@ public class CameraFunction : MonoBehaviour
     void FollowTargetObj()
     {
         if (!_CameraFollowObj) { return; }
-        Transform objVal = _CameraFollowObj;
         // With step left at 0 the camera never moves; the lerp factor is step * deltaTime, so step
         // 10 at 60 fps closes about a sixth of the gap each frame.
-        transform.position = Vector3.Lerp(transform.position, objVal.position + positionAdjust, (step) * Time.deltaTime);
+        transform.position = Vector3.Lerp(transform.position, _CameraFollowObj.position + positionAdjust, (step) * Time.deltaTime);
     }
 }

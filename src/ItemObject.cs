@@ -203,8 +203,7 @@ public class ItemObject : NetworkBehaviour, IInteractable {
             // Turning off the collider lets the item pass through things while it flies to the
             // player.
             GetComponent<CapsuleCollider>().enabled = false;
-            Vector3 _direction = Vector3.zero;
-            _direction = _playerPickupParentID.gameObject.transform.position - transform.position;
+            Vector3 _direction = _playerPickupParentID.gameObject.transform.position - transform.position;
             // The direction is in world space, so the force is applied in world axes.
             _rb.AddForce(_direction.normalized * 14.5f, ForceMode.Force);
         }

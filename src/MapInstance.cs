@@ -351,9 +351,7 @@ public class MapInstance : NetworkBehaviour
 
         if (_terrainCollider != null)
         {
-            GameObject _newTerrainCollider = null;
-
-            _newTerrainCollider = new GameObject($"_hostCameraCollider_terrain");
+            GameObject _newTerrainCollider = new GameObject($"_hostCameraCollider_terrain");
             TerrainCollider _newTerrainCol = _newTerrainCollider.AddComponent<TerrainCollider>();
             _newTerrainCol.terrainData = _terrainCollider.terrainData;
 
