@@ -102,7 +102,6 @@ public class EquipMenuCell : TabMenuCell
 
                 if (pItemData._scriptableItem.GetType() == typeof(ScriptableWeapon))
                 {
-                    ScriptableWeapon sWeapon = (ScriptableWeapon)pItemData._scriptableItem;
                     _listData.gameObject.SetActive(true);
                 }
 
@@ -115,7 +114,6 @@ public class EquipMenuCell : TabMenuCell
 
                 if (pItemData._scriptableItem.GetType() == typeof(ScriptableShield))
                 {
-                    ScriptableShield sShield = (ScriptableShield)pItemData._scriptableItem;
                     _listData.gameObject.SetActive(true);
                 }
 

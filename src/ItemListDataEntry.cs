@@ -28,8 +28,6 @@ public class ItemListDataEntry : ListDataEntry
         if (_itemData._itemName == string.Empty)
             return;
 
-        bool isEquipment = _scriptableItem._isEquipmentItem;
-
         // Set preset UI colors relating to item rarity
         switch (_scriptableItem._itemRarity)
         {
